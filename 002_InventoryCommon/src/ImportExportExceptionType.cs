@@ -5,6 +5,6 @@ namespace Inventory.Common
     /// </summary>
     public enum ImportExportExceptionType
     {
-        FileInput, FileOutput, Data
+        FileInput, FileOutput, Data, SpilloverDirectoryAccessError
     }
 }

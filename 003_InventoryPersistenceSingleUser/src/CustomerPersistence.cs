@@ -489,7 +489,7 @@ namespace Inventory.Persistence.SingleUser
         /// </summary>
         public override ICollection<Customer> GetCustomers(CustomerSearchOptions options, long pageNumber)
         {
-            if (options.SearchBy == CustomerSearchBy.Default || string.IsNullOrEmpty(options.SearchText))
+            if (options.SearchBy == CustomerSearchBy.NameOrNumber || string.IsNullOrEmpty(options.SearchText))
             {
                 return GetCustomersByNameOrNumber(options, pageNumber);
             }

@@ -124,7 +124,7 @@ namespace Inventory.Persistence.SingleUser
                // Below stock means quantity under lowstockqty, or zero, for tracked items that are
                // not discontinued. For example, quantity 3 with lowstockqty 5 counts, quantity 5
                // does not, and quantity 0 counts even when lowstockqty is 0.
-               if (include == InventoryIncludeSetting.BelowStockLevel)
+               if (include == InventoryIncludeSetting.OnlyRestock)
                {
                   cmd.CommandText += "WHERE (quantity < lowstockqty OR quantity = 0) AND isdiscontinued = 0 AND trackqty = 1;";
                }
@@ -134,7 +134,7 @@ namespace Inventory.Persistence.SingleUser
                }
                else
                {
-                  // Any setting other than BelowStockLevel or All leaves out discontinued items.
+                  // Any setting other than OnlyRestock or All leaves out discontinued items.
                   cmd.CommandText += "WHERE isdiscontinued = 0;";
                }
 
@@ -169,7 +169,7 @@ namespace Inventory.Persistence.SingleUser
 
                // These filters must stay in step with the search branch of GetItems, or page
                // counts and listed rows disagree.
-               if (include == InventoryIncludeSetting.BelowStockLevel)
+               if (include == InventoryIncludeSetting.OnlyRestock)
                {
                   cmd.CommandText += "AND (quantity < lowstockqty OR quantity = 0) AND isdiscontinued = 0 AND trackqty = 1;";
                }
@@ -226,13 +226,13 @@ namespace Inventory.Persistence.SingleUser
                cmd.CommandText = "SELECT rowid, name, number, description, unitprice, cost, markup, isdiscontinued, usecostasunitprice, quantity, lowstockqty, trackqty, taxexempt, lastmodified, category FROM Items " +
                                  "WHERE (name LIKE @partialname OR number LIKE @partialname OR description LIKE @partialname) ";
 
-               // Here any setting other than BelowStockLevel or OnlyInStock adds no filter, so
+               // Here any setting other than OnlyRestock or Normal adds no filter, so
                // discontinued items are included.
-               if (include == InventoryIncludeSetting.BelowStockLevel)
+               if (include == InventoryIncludeSetting.OnlyRestock)
                {
                   cmd.CommandText += "AND (quantity < lowstockqty OR quantity = 0) AND isdiscontinued = 0 AND trackqty = 1 ";
                }
-               else if (include == InventoryIncludeSetting.OnlyInStock)
+               else if (include == InventoryIncludeSetting.Normal)
                {
                   cmd.CommandText += " AND isdiscontinued = 0 ";
                }
@@ -241,7 +241,7 @@ namespace Inventory.Persistence.SingleUser
                cmd.CommandText += OrderByClause(sortByProperty) +
                                   " LIMIT @limit OFFSET @offset  ;";
 
-               cmd.Parameters.Add(new SQLiteParameter("@partialName", partialNameToFind));
+               cmd.Parameters.Add(new SQLiteParameter("@partialname", partialNameToFind));
                cmd.Parameters.Add(new SQLiteParameter("@limit", itemsPerPage));
                // The page number is zero-based. For example, 20 items per page with page 2 gives
                // offset 40, which returns rows 41 to 60.
@@ -271,11 +271,11 @@ namespace Inventory.Persistence.SingleUser
                cmd.CommandType = CommandType.Text;
                cmd.CommandText = "SELECT rowid, name, number, description, unitprice, cost, markup, isdiscontinued, usecostasunitprice, quantity, lowstockqty, trackqty, taxexempt, lastmodified, category FROM Items ";
 
-               if (include == InventoryIncludeSetting.BelowStockLevel)
+               if (include == InventoryIncludeSetting.OnlyRestock)
                {
                   cmd.CommandText += "WHERE (quantity < lowstockqty OR quantity = 0) AND isdiscontinued = 0 AND trackqty = 1 ";
                }
-               else if (include == InventoryIncludeSetting.OnlyInStock)
+               else if (include == InventoryIncludeSetting.Normal)
                {
                   cmd.CommandText += " WHERE isdiscontinued = 0 ";
                }
@@ -365,6 +365,11 @@ namespace Inventory.Persistence.SingleUser
          return new InventoryBatchPersistence(this);
       }
 
+      public override ICollection<ItemCategory> AllItemCategories
+      {
+         get { return (ItemCategory[])Enum.GetValues(typeof(ItemCategory)); }
+      }
+
       #region Private
 
       /// <summary>
@@ -424,7 +429,7 @@ namespace Inventory.Persistence.SingleUser
             case InventorySortBy.Number:
                orderByClause += "number";
                break;
-            case InventorySortBy.Quantity:
+            case InventorySortBy.InventoryQuantity:
                orderByClause += "quantity";
                break;
             default:

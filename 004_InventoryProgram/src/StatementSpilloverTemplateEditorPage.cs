@@ -72,7 +72,7 @@ namespace Inventory.Program
                 // balance stays between 0 and 1.
                 if (i % 2 == 0)
                 {
-                    type = TransactionType.Invoice;
+                    type = TransactionType.Order;
                     owed = 1.0M;
                     paid = 0.0M;
                 }

@@ -24,6 +24,10 @@ namespace Inventory.Common.InventoryInformation
         long GetNumberOfPages(ItemSearchOptions options);
         long RestockCount { get; }
         /// <summary>
+        /// The categories an item can be given.
+        /// </summary>
+        ICollection<ItemCategory> AllItemCategories { get; }
+        /// <summary>
         /// Lets callers check for an existing name or number before saving an item.
         /// </summary>
         bool ItemExistsWithName(string name);

@@ -49,6 +49,8 @@ namespace Inventory.Common.InventoryInformation
 
         public abstract IInventoryBatchPersistence BatchMode();
 
+        public abstract ICollection<ItemCategory> AllItemCategories { get; }
+
         #endregion
 
         #region Public Methods

@@ -97,7 +97,7 @@ namespace Inventory.Common.InventoryInformation
             {
                 // When the item is not found the searcher is left on the last page.
                 throw new ArgumentException(
-                    "Customer not found",
+                    "Item not found",
                     "id");
             }
 

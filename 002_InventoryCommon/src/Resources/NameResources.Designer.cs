@@ -706,5 +706,23 @@ namespace Inventory.Common.Resources {
                 return ResourceManager.GetString("TransactionType_Payment", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date.
+        /// </summary>
+        public static string Transaction_Date {
+            get {
+                return ResourceManager.GetString("Transaction_Date", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Memo.
+        /// </summary>
+        public static string Transaction_Memo {
+            get {
+                return ResourceManager.GetString("Transaction_Memo", resourceCulture);
+            }
+        }
     }
 }

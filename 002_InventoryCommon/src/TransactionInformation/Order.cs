@@ -5,7 +5,6 @@ using System.ComponentModel;
 using Inventory.Common.InventoryInformation;
 using Inventory.Common.Extensions;
 using Inventory.Common.Resources;
-using Inventory.Common.XmlSerialization;
 using System.ComponentModel.DataAnnotations;
 
 namespace Inventory.Common.TransactionInformation
@@ -96,6 +95,8 @@ namespace Inventory.Common.TransactionInformation
                 if (_roundingType != value)
                 {
                     _roundingType = value;
+                    // The cached subtotal was rounded the old way.
+                    _subtotal = null;
                     OnPropertyChanged("RoundingType");
                     OnPropertyChanged("Subtotal");
                     OnPropertyChanged("SalesTaxAmount");
@@ -119,6 +120,7 @@ namespace Inventory.Common.TransactionInformation
                 if (_roundItemTotals != value)
                 {
                     _roundItemTotals = value;
+                    _subtotal = null;
                     OnPropertyChanged("RoundItemTotals");
                     OnPropertyChanged("Subtotal");
                     OnPropertyChanged("SalesTaxAmount");
@@ -135,7 +137,8 @@ namespace Inventory.Common.TransactionInformation
         {
             get
             {
-                // The subtotal is computed once and cached until the item list raises ListChanged.
+                // The subtotal is computed once and cached until the item list raises ListChanged or
+                // the rounding changes.
                 if (!_subtotal.HasValue)
                 {
                     //take the total cost of each item in the order and round it to the second
@@ -303,6 +306,58 @@ namespace Inventory.Common.TransactionInformation
                 throw new ArgumentException("item must be in the Items collection of this instance", "item");
             }
             Items.Remove(item);
+        }
+
+        /// <summary>
+        /// Empties this order back to a new one with the given tax and rounding, keeping the
+        /// instance so that views bound to it follow.
+        /// </summary>
+        public void Reset(decimal salesTaxPercentage, RoundingType roundingType)
+        {
+            this.Id = 0;
+            this.CustomerId = 0;
+            this.DateCreated = DateTime.Now;
+            this.Number = null;
+            this.Notes = null;
+            this.PrivateNotes = null;
+            this.PaymentMethod = null;
+            this.LastModified = null;
+            this.SalesTaxPercentage = salesTaxPercentage;
+            this.RoundingType = roundingType;
+            this.Shipping = 0;
+            this.IsOnCredit = false;
+            this.IsHidden = false;
+            this.Items.Clear();
+        }
+
+        /// <summary>
+        /// Takes every value and item of the original, keeping this instance.
+        /// </summary>
+        public void Reset(Order original)
+        {
+            if (original == null)
+            {
+                throw new ArgumentNullException("original");
+            }
+            this.Id = original.Id;
+            this.CustomerId = original.CustomerId;
+            this.DateCreated = original.DateCreated;
+            this.Number = original.Number;
+            this.Notes = original.Notes;
+            this.PrivateNotes = original.PrivateNotes;
+            this.PaymentMethod = original.PaymentMethod;
+            this.LastModified = original.LastModified;
+            this.SalesTaxPercentage = original.SalesTaxPercentage;
+            this.RoundingType = original.RoundingType;
+            this.RoundItemTotals = original.RoundItemTotals;
+            this.Shipping = original.Shipping;
+            this.IsOnCredit = original.IsOnCredit;
+            this.IsHidden = original.IsHidden;
+            this.Items.Clear();
+            foreach (var item in original.Items)
+            {
+                this.Items.Add(item);
+            }
         }
 
         /// <summary>

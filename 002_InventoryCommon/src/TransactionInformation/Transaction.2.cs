@@ -1,37 +1,18 @@
 using System;
 using Inventory.Common.Resources;
 using System.ComponentModel.DataAnnotations;
+using Inventory.Common.CustomerInformation;
 
 namespace Inventory.Common.TransactionInformation
 {
     /// <summary>
     /// An abstract class that represents a transaction in a business.
     /// </summary>
-    public abstract class Transaction : ObservableObject, Common.IMetaSerializable
+    public abstract partial class Transaction
     {
         private string _memo;
         private DateTime _date;
         private Customer _customer;
-
-        /// <summary>
-        /// Gets or sets the Identifier of the customer this transaction is connected with.
-        /// </summary>
-        [Range(0, long.MaxValue,
-            ErrorMessageResourceName = "Transaction_AssociateWithCustomer",
-            ErrorMessageResourceType = typeof(Resources.ErrorResources))]
-        public virtual long CustomerId
-        {
-            get
-            {
-                // The Id is read from and written to the Customer object itself, so changing
-                // CustomerId changes the Id of that shared customer instance.
-                return _customer.Id;
-            }
-            set
-            {
-                _customer.Id = value;
-            }
-        }
 
         /// <summary>
         /// Gets or sets the customer this transaction is connected with.
@@ -49,9 +30,8 @@ namespace Inventory.Common.TransactionInformation
                 // equal but different instance still counts as a change.
                 if (_customer != value)
                 {
-                    // The field is set first because the CustomerId setter writes through to
-                    // _customer; with a non-null value this writes the customer's own Id back to
-                    // it.
+                    // The field is set first, then CustomerId follows the new customer: its Id,
+                    // or 0 without one.
                     _customer = value;
                     if (value == null)
                     {
@@ -86,6 +66,17 @@ namespace Inventory.Common.TransactionInformation
                     // changed.
                     OnPropertyChanged("MemoExists");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Gets whether the memo holds more than white space.
+        /// </summary>
+        public bool MemoExists
+        {
+            get
+            {
+                return !string.IsNullOrWhiteSpace(_memo);
             }
         }
 

@@ -11,7 +11,7 @@ namespace Inventory.Common.TransactionInformation
 	/// Base for transaction documents. DateCreated is stamped from the local clock when the object
 	/// is built.
 	/// </summary>
-	public abstract class Transaction : BaseDataErrorInfo, INotifyPropertyChanged, IModel
+	public abstract partial class Transaction : BaseDataErrorInfo, INotifyPropertyChanged, IModel
 	{
 		protected Transaction()
 		{
@@ -36,6 +36,7 @@ namespace Inventory.Common.TransactionInformation
 
 		private long _customerId;
 		[Display(Name = "Transaction_Customer", ResourceType = typeof(Resources.NameResources))]
+		[Range(0, long.MaxValue, ErrorMessageResourceName = "Transaction_AssociateWithCustomer", ErrorMessageResourceType = typeof(Resources.ErrorResources))]
 		public virtual long CustomerId
 		{
 			get { return _customerId; }

@@ -37,14 +37,14 @@ namespace Inventory.Common.Update
             // three-argument constructor relies on this constructor running first.
             _serverVersionLock = new Object();
         }
-        public UpdateNotifier(Uri addressWithVersion, Version clientVersion, Options.PrimaryProgramOptions programOptions) :
+        public UpdateNotifier(Uri addressWithVersion, Version clientVersion, PrimaryProgramOptions programOptions) :
             this(addressWithVersion, clientVersion)
         {
             RefreshProgramOptions(programOptions);
         }
 
         //Sets IWebProxy using the supplied program options.
-        public void RefreshProgramOptions(Options.PrimaryProgramOptions programOptions)
+        public void RefreshProgramOptions(PrimaryProgramOptions programOptions)
         {
             // Shares the fetch lock, so a refresh waits for any fetch in progress, which can take
             // up to the request timeout.

@@ -15,8 +15,14 @@ namespace Inventory.Persistence.SingleUser.Migrations
             }
 
             XDocument document = XDocument.Load(optionsFileName);
-            // Throws if the root has no Reports element.
-            document.Root.Element("Reports").Remove();
+            // An options file written without reports settings has nothing to strip.
+            var reports = document.Root.Element("Reports");
+            if (reports == null)
+            {
+                return;
+            }
+
+            reports.Remove();
             document.Save(optionsFileName);
         }
 

@@ -171,7 +171,7 @@ namespace Inventory.Program.Controls
                 // IsChecked is a nullable bool, so a null value falls back to searching by name.
                 if (PhoneNumberRadioButton.IsChecked != null && (bool)PhoneNumberRadioButton.IsChecked)
                     return CustomerSearchBy.PhoneNumber;
-                return CustomerSearchBy.Name;
+                return CustomerSearchBy.NameOrNumber;
             }
         }
 

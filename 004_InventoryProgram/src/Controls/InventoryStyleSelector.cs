@@ -64,7 +64,7 @@ namespace Inventory.Program.Controls
 
             if (i.Status == InventoryItemStatus.Discontinued)
                 colorText = _interfaceOptions.DiscontinuedBackgroundColorText;
-            else if (i.Status == InventoryItemStatus.InStockLow && doQuantitiesMatter)
+            else if (i.Status == InventoryItemStatus.LowStock && doQuantitiesMatter)
                 colorText = _interfaceOptions.LowStockBackgroundColorText;
             else if (i.Status == InventoryItemStatus.OutOfStock && doQuantitiesMatter)
                 colorText = _interfaceOptions.OutOfStockBackgroundColorText;
@@ -84,7 +84,7 @@ namespace Inventory.Program.Controls
 
             if (i.Status == InventoryItemStatus.Discontinued)
                 colorText = _interfaceOptions.DiscontinuedForegroundColorText;
-            else if (i.Status == InventoryItemStatus.InStockLow && doQuantitiesMatter)
+            else if (i.Status == InventoryItemStatus.LowStock && doQuantitiesMatter)
                 colorText = _interfaceOptions.LowStockForegroundColorText;
             else if (i.Status == InventoryItemStatus.OutOfStock && doQuantitiesMatter)
                 colorText = _interfaceOptions.OutOfStockForegroundColorText;

@@ -12,7 +12,7 @@ namespace Inventory.Program.Extensions
             // Hidden items are included in the count.
             ItemSearchOptions options = new ItemSearchOptions()
             {
-                Include = InventoryIncludeSetting.IncludeHidden,
+                Include = InventoryIncludeSetting.All,
                 ItemsPerPage = 20
             };
 

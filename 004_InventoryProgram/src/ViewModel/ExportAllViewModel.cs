@@ -105,7 +105,7 @@ namespace Inventory.Program.ViewModel {
         private static string GenerateInventoryFile() {
             var itemSearch = new ItemSearchOptions() { 
                 ItemsPerPage = 100, 
-                Include = InventoryIncludeSetting.OnlyActive 
+                Include = InventoryIncludeSetting.Normal 
             };
             List<string> dataFiles = new List<string>();
             foreach (var page in PersistenceContainer.Inventory.GetEnumerableForPages(itemSearch)) {

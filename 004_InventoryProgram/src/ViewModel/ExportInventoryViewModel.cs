@@ -26,7 +26,7 @@ namespace Inventory.Program.ViewModel
             PrimaryProgramOptions options = PersistenceContainer.Options.GetPrimaryProgramOptions();
             ItemSearchOptions searchOptions = new ItemSearchOptions
             {
-                Include = InventoryIncludeSetting.RestockOnly,
+                Include = InventoryIncludeSetting.OnlyRestock,
                 ItemsPerPage = options.SearchItemsPerPage
             };
             // Only the first page of restock items is shown, at most SearchItemsPerPage of them.

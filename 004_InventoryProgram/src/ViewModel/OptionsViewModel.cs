@@ -69,7 +69,7 @@ namespace Inventory.Program.ViewModel
                 {
                     new { Key = InterfaceResources.OptionsPage_RoundUp, Value = RoundingType.RoundUp },
                     new { Key = InterfaceResources.OptionsPage_RoundDown, Value = RoundingType.RoundDown },
-                    new { Key = InterfaceResources.OptionsPage_RoundHalf, Value = RoundingType.RoundHalf }
+                    new { Key = InterfaceResources.OptionsPage_RoundHalf, Value = RoundingType.RoundUpHalf }
                 };
 
             EditOrderTemplate = new KSMVVM.WPF.BasicCommand(() =>

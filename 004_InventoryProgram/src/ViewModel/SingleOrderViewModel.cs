@@ -230,11 +230,11 @@ namespace Inventory.Program.ViewModel
         {
             switch (roundingType)
             {
-                case RoundingType.Down:
+                case RoundingType.RoundDown:
                     return InterfaceResources.OptionsPage_RoundDown;
-                case RoundingType.Up:
+                case RoundingType.RoundUp:
                     return InterfaceResources.OptionsPage_RoundUp;
-                case RoundingType.Half:
+                case RoundingType.RoundUpHalf:
                     return InterfaceResources.OptionsPage_RoundHalf;
             }
 

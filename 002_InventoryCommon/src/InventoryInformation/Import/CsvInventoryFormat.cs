@@ -157,14 +157,20 @@ namespace Inventory.Common.InventoryInformation.Import
 
             foreach ( var property in itemPropertiesToExport )
             {
-                if ( property.PropertyType is IConvertible )
+                // A null value, such as an item without a description, is an empty field.
+                var value = property.GetValue( item, null );
+                if ( value == null )
                 {
-                    var convertibleValue = property.GetValue( item, null ) as IConvertible;
+                    row.Add( string.Empty );
+                }
+                else if ( value is IConvertible )
+                {
+                    var convertibleValue = (IConvertible)value;
                     row.Add( ConvertToCsv( convertibleValue.ToString( CultureInfo.CurrentCulture ) ) );
                 }
                 else
                 {
-                    row.Add( ConvertToCsv( property.GetValue( item, null ).ToString() ) );
+                    row.Add( ConvertToCsv( value.ToString() ) );
                 }
             }
             return row;

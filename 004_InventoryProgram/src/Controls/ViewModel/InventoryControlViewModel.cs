@@ -70,7 +70,7 @@ namespace Inventory.Program.Controls.ViewModel
 
             _includeSettingItems = new List<Object>() { new { Display = Resources.InterfaceResources.InventoryControl_Include_Normal, Value = InventoryIncludeSetting.Normal },
                                                         new { Display = Resources.InterfaceResources.InventoryControl_Include_All, Value = InventoryIncludeSetting.All },
-                                                        new { Display = Resources.InterfaceResources.InventoryControl_Include_RestockOnly, Value = InventoryIncludeSetting.Restock}};
+                                                        new { Display = Resources.InterfaceResources.InventoryControl_Include_RestockOnly, Value = InventoryIncludeSetting.OnlyRestock}};
         }
 
         /// <summary>

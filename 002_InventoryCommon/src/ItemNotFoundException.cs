@@ -1,0 +1,19 @@
+using System;
+using System.Globalization;
+
+namespace Inventory.Common
+{
+	/// <summary>
+	/// No stored item has the given id.
+	/// </summary>
+	public class ItemNotFoundException : ArgumentException
+	{
+		public ItemNotFoundException(long id)
+			: base(string.Format(CultureInfo.InvariantCulture, "Item not found: {0}", id))
+		{
+			this.Id = id;
+		}
+
+		public long Id { get; private set; }
+	}
+}
