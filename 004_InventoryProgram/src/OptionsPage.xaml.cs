@@ -1,5 +1,4 @@
 using Inventory.Common;
-using Inventory.Common.ViewModel;
 using Inventory.Program.ViewModel;
 using Inventory.UI;
 using KSMVVM.WPF;

@@ -1,5 +1,4 @@
 using Inventory.Common;
-using Inventory.Common.Persistence;
 using Inventory.Common.TransactionInformation;
 using Inventory.Common.TransactionInformation.Export;
 using Inventory.UI;
