@@ -7,7 +7,6 @@ using KSMVVM.WPF;
 
 using Inventory.Common;
 using Inventory.Common.CustomerInformation;
-using Inventory.UI.UserControls.InputControls;
 using Inventory.Program.ViewModel;
 using Inventory.Program.Converter;
 using System.Linq;

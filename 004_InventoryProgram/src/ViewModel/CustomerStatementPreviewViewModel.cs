@@ -3,7 +3,6 @@ using Inventory.UI;
 using Inventory.Common.TransactionInformation.Statement;
 using KSMVVM.WPF;
 using System.Windows.Input;
-using Inventory.UI.Reports;
 
 namespace Inventory.Program.ViewModel {
     public sealed class CustomerStatementPreviewViewModel : NavigatableViewModelBase {
