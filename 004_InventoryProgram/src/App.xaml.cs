@@ -137,7 +137,8 @@ namespace Inventory.Program
                         LoadFlashyStyles();
                     }
                 };
-            });
+            // WPF only merges resources on the UI thread.
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 }

@@ -264,7 +264,7 @@ namespace Inventory.Program
 
       private void OnlineHelpMenuItem_Click(object sender, RoutedEventArgs e)
       {
-         System.Diagnostics.Process.Start(InterfaceResources.HelpSite);
+         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(InterfaceResources.HelpSite) { UseShellExecute = true });
       }
 
       #endregion

@@ -8,7 +8,6 @@ using KSMVVM.WPF;
 using Inventory.Common;
 using Inventory.Common.CustomerInformation;
 using Inventory.Program.ViewModel;
-using Inventory.Program.Converter;
 using System.Linq;
 
 namespace Inventory.Program

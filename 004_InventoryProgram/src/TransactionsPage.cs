@@ -58,6 +58,14 @@ namespace Inventory.Program
          TransactionsSearchControl.PreviewMouseDoubleClick -= TransactionsSearchControl_PreviewMouseDoubleClick;
       }
 
+      private void GoBackLink_Click(object sender, RoutedEventArgs e)
+      {
+         if (NavigationService.CanGoBack)
+         {
+            NavigationService.GoBack();
+         }
+      }
+
       private void TransactionsSearchControl_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
       {
          // A double-click only opens a transaction when the command allows it, for example when a

@@ -51,7 +51,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ¡There was a problem converting an excel file into an inventory item!.
+        ///   Looks up a localized string similar to The format of the selected file is not supported..
         /// </summary>
         public static string BadImportExportFileFormat {
             get {
@@ -96,7 +96,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ¡There should be {0} row having its name containing a {1} volume in order to bulk update!.
+        ///   Looks up a localized string similar to The template needs the field "{0}" ({1})..
         /// </summary>
         public static string Editor_FieldMissingFormat {
             get {
@@ -105,7 +105,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ¡There should be {0} price {1} containing {2} {3} in order to bulk update!.
+        ///   Looks up a localized string similar to Each row of the template needs the field "{0}" ({1})..
         /// </summary>
         public static string Editor_RepeatingFieldMissingFormat {
             get {
@@ -132,7 +132,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ¡You will need to upgrade to continue to receive live inventory and product updates!.
+        ///   Looks up a localized string similar to This record was changed after it was opened here. Open it again to see the changes..
         /// </summary>
         public static string ExpiredData {
             get {
@@ -150,7 +150,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The Selected options do not allow for proper invoice preview. You can preview invoices once you set &quot;Allow Pricing Changes&quot; on the &quot;Invoice Preview and Printing&quot; screen..
+        ///   Looks up a localized string similar to The order template is missing a required field, so this order cannot be previewed or printed. Customize the template to fix it..
         /// </summary>
         public static string InvoicePreviewDisabled {
             get {
@@ -177,7 +177,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There are no order lines to export!.
+        ///   Looks up a localized string similar to There are no items to export..
         /// </summary>
         public static string NoItemsToExport {
             get {
@@ -195,8 +195,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ¡{0} {1}s {2} matching the step {3}.
-        ///The nearest step {4} {5}!.
+        ///   Looks up a localized string similar to The rounding in the options is "{0}", but this order uses "{1}"..
         /// </summary>
         public static string RoundingTypeDiscrepancyFormat {
             get {
@@ -205,7 +204,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Could not save the error file on this date ({0}).
+        ///   Looks up a localized string similar to The error was saved to {0}.
         /// </summary>
         public static string SavedErrorFileFormat {
             get {
@@ -214,7 +213,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The Selected options do not allow for proper statement preview. You can preview statements once you set &quot;Allow Pricing Changes&quot; on the &quot;Statement Preview and Printing&quot; screen..
+        ///   Looks up a localized string similar to The template is missing a required field, so it cannot be previewed..
         /// </summary>
         public static string StatementPreviewDisabled {
             get {

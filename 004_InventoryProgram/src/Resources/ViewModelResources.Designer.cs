@@ -47,7 +47,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Borrowings - Oldest First.
+        ///   Looks up a localized string similar to Oldest First.
         /// </summary>
         public static string CustomersStatements_Ascending {
             get {
@@ -56,7 +56,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Borrowings - Newest First.
+        ///   Looks up a localized string similar to Newest First.
         /// </summary>
         public static string CustomersStatements_Descending {
             get {
@@ -65,7 +65,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Borow Period: {0} to {1}.
+        ///   Looks up a localized string similar to Statements: {0} to {1}.
         /// </summary>
         public static string CustomersStatements_PrintDescriptionFormat {
             get {
@@ -83,7 +83,7 @@ namespace Inventory.Program.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The transaction, customer, and items associated with the transaction, have been deleted..
+        ///   Looks up a localized string similar to The transaction has been deleted..
         /// </summary>
         public static string DeleteTransaction_DeletedTransaction {
             get {

@@ -1,5 +1,4 @@
 using Inventory.Common.CustomerInformation;
-using Inventory.Program.Navigatables;
 using Inventory.UI;
 using KSMVVM.WPF;
 using KSMVVM.WPF.ViewModel;

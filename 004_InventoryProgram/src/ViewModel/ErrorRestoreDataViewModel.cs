@@ -1,3 +1,4 @@
+using Inventory.Common;
 using Inventory.Common.CustomerInformation;
 using Inventory.Common.InventoryInformation;
 using Inventory.Common.TransactionInformation;

@@ -31,7 +31,7 @@ namespace Inventory.Program.ViewModel
             // the page-enable flags.
             NewVersionNoteVisibility = Visibility.Collapsed;
             ConnectionErrorNoteVisibility = Visibility.Collapsed;
-            this.GoToSite = new BasicCommand(() => Process.Start(InterfaceResources.ProgramSite));
+            this.GoToSite = new BasicCommand(() => Process.Start(new ProcessStartInfo(InterfaceResources.ProgramSite) { UseShellExecute = true }));
             var gotoRestockCommand = new BasicCommand(() => Nav.Navigate<InventoryPage>(()=> InventoryPage.RestockItemsPage()));
             var gotoOptionsCommand = new BasicCommand(delegate { Nav.Navigate<OptionsPage>(() => new OptionsPage()); });
             var transactionsCommand = new BasicCommand(

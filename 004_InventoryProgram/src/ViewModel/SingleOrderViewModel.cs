@@ -6,7 +6,6 @@ using Inventory.Common.CustomerInformation;
 using Inventory.Common.Extensions;
 using Inventory.Common.InventoryInformation;
 using Inventory.Common.TransactionInformation;
-using Inventory.Program.Navigatables;
 using Inventory.UI;
 using KSMVVM.WPF.ViewModel;
 using KSMVVM.WPF;
