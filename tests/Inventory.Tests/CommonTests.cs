@@ -202,23 +202,6 @@ namespace Inventory.Tests
 		}
 
 		[Fact]
-		public void ResetEmptiesOrCopiesTheOrder()
-		{
-			var original = OrderExporter.GeneratePreviewOrder();
-			original.Id = 3;
-			var order = new Order(0, RoundingType.RoundUp, false);
-			order.Reset(original);
-			Assert.Equal(original.Total, order.Total);
-			Assert.Equal(3, order.Id);
-
-			order.Reset(0.05M, RoundingType.RoundDown);
-			Assert.Empty(order.Items);
-			Assert.Equal(0, order.Id);
-			Assert.Equal(0.05M, order.SalesTaxPercentage);
-			Assert.Equal(0M, order.Total);
-		}
-
-		[Fact]
 		public void IncrementNumberKeepsPrefixAndWidth()
 		{
 			Assert.Equal("INV-0100", Transaction.IncrementNumber("INV-0099"));

@@ -309,58 +309,6 @@ namespace Inventory.Common.TransactionInformation
         }
 
         /// <summary>
-        /// Empties this order back to a new one with the given tax and rounding, keeping the
-        /// instance so that views bound to it follow.
-        /// </summary>
-        public void Reset(decimal salesTaxPercentage, RoundingType roundingType)
-        {
-            this.Id = 0;
-            this.CustomerId = 0;
-            this.DateCreated = DateTime.Now;
-            this.Number = null;
-            this.Notes = null;
-            this.PrivateNotes = null;
-            this.PaymentMethod = null;
-            this.LastModified = null;
-            this.SalesTaxPercentage = salesTaxPercentage;
-            this.RoundingType = roundingType;
-            this.Shipping = 0;
-            this.IsOnCredit = false;
-            this.IsHidden = false;
-            this.Items.Clear();
-        }
-
-        /// <summary>
-        /// Takes every value and item of the original, keeping this instance.
-        /// </summary>
-        public void Reset(Order original)
-        {
-            if (original == null)
-            {
-                throw new ArgumentNullException("original");
-            }
-            this.Id = original.Id;
-            this.CustomerId = original.CustomerId;
-            this.DateCreated = original.DateCreated;
-            this.Number = original.Number;
-            this.Notes = original.Notes;
-            this.PrivateNotes = original.PrivateNotes;
-            this.PaymentMethod = original.PaymentMethod;
-            this.LastModified = original.LastModified;
-            this.SalesTaxPercentage = original.SalesTaxPercentage;
-            this.RoundingType = original.RoundingType;
-            this.RoundItemTotals = original.RoundItemTotals;
-            this.Shipping = original.Shipping;
-            this.IsOnCredit = original.IsOnCredit;
-            this.IsHidden = original.IsHidden;
-            this.Items.Clear();
-            foreach (var item in original.Items)
-            {
-                this.Items.Add(item);
-            }
-        }
-
-        /// <summary>
         /// This gets the subtotal for a specific category for tax purposes.
         /// </summary>
         public decimal SubtotalFor(ItemCategory category)

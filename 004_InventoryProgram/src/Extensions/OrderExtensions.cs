@@ -25,6 +25,7 @@ namespace Inventory.Program.Extensions
             order.IsOnCredit = false;
             order.Notes = string.Empty;
             order.PrivateNotes = string.Empty;
+            order.PaymentMethod = string.Empty;
         }
 
         /// <summary>
@@ -45,6 +46,7 @@ namespace Inventory.Program.Extensions
             order.IsOnCredit = previousState.IsOnCredit;
             order.Notes = previousState.Notes;
             order.PrivateNotes = previousState.PrivateNotes;
+            order.PaymentMethod = previousState.PaymentMethod;
 
             order.LastModified = previousState.LastModified;
 

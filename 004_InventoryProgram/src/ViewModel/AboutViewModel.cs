@@ -10,6 +10,16 @@ namespace Inventory.Program.ViewModel {
     /// </summary>
     public sealed class AboutViewModel : NavigatableViewModelBase {
 
+        public AboutViewModel(IAppNavigationService nav)
+            : base(nav) {
+            VersionInfo = typeof(AboutViewModel).Assembly.GetName().Version.ToString();
+            SiteLinkText = InterfaceResources.ProgramSite;
+            LicenseText = Properties.Resources.Licenses;
+            SiteLinkVisit = new BasicCommand(() => System.Diagnostics.Process.Start(
+                new System.Diagnostics.ProcessStartInfo(InterfaceResources.ProgramSite) { UseShellExecute = true }));
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
         
 
         public string VersionInfo { get; set; }

@@ -6,6 +6,12 @@ using System.Windows.Input;
 
 namespace Inventory.Program.ViewModel {
     public sealed class CustomerStatementPreviewViewModel : NavigatableViewModelBase {
+        public CustomerStatementPreviewViewModel(IAppNavigationService nav, StatementInfo statement)
+            : base(nav) {
+            Statement = statement;
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
         public ICommand GoBack { get; private set; }
 
         public StatementInfo Statement { get; private set; }

@@ -14,6 +14,15 @@ namespace Inventory.Program.ViewModel
     {
         private Customer _selectedCustomer;
 
+        public CustomersModel(IAppNavigationService nav)
+            : base(nav)
+        {
+            NewCustomer = new BasicCommand(NewCustomerAction);
+            EditSelectedCustomer = new BasicCommand(EditSelectedCustomerAction, CanEditSelectedCustomer);
+            ShowSelectedCustomerTransactions = new BasicCommand(ShowSelectedCustomerTransactionsAction, CanShowSelectedCustomerTransactions);
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
         public ICommand NewCustomer { get; private set; }
         public ICommand EditSelectedCustomer { get; private set; }
         public ICommand ShowSelectedCustomerTransactions { get; private set; }

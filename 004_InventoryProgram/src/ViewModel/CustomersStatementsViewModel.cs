@@ -31,6 +31,37 @@ namespace Inventory.Program.ViewModel
         private DateTime? _startOfBilling;
         private ListSortDirection _sortDirection;
 
+        /// <summary>
+        /// Lists every customer with a balance, all checked, with the billing period starting on
+        /// the first of this month and the sort order last used.
+        /// </summary>
+        public CustomersStatementsViewModel(IAppNavigationService nav)
+            : base(nav)
+        {
+            var options = PersistenceContainer.Options.GetPrimaryProgramOptions();
+            _sortDirection = options.StatementSortDirection;
+            _startOfBilling = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+            SortDirectionComboBoxSource = new List<SortDirectionItem>
+            {
+                new SortDirectionItem(ViewModelResources.CustomersStatements_Ascending, ListSortDirection.Ascending),
+                new SortDirectionItem(ViewModelResources.CustomersStatements_Descending, ListSortDirection.Descending)
+            };
+
+            var searchOptions = new CustomerSearchOptions { SearchText = string.Empty, ItemsPerPage = 50, SearchBy = CustomerSearchBy.NameOrNumber };
+            Customers = PersistenceContainer.Customer.GetEnumerableForCustomerPages(searchOptions)
+                .SelectMany(page => page)
+                .Where(c => c.AccountBalance != 0)
+                .Select(c => new CustomerGridItem(c))
+                .ToList();
+            _balancesWarningVisibility = Customers.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+
+            PrintAll = new BasicCommand(ExecutePrintAll, CanPrintAll);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+            CustomizeTemplate = new BasicCommand(DoCustomizeTemplate);
+            PreviewStatement = new BasicCommand(DoPrintIndividual, CanPrintIndividual);
+        }
+
         #region Public Properties
 
         public DateTime? StartOfBillingPeriod

@@ -10,6 +10,17 @@ namespace Inventory.Program.ViewModel
 {
     public sealed class DeleteTransactionViewModel : NavigatableViewModelBase
     {
+        public DeleteTransactionViewModel(IAppNavigationService nav, Transaction transaction)
+            : base(nav)
+        {
+            Transaction = transaction;
+            DeletePromptText = transaction is Order
+                ? ViewModelResources.DeleteTransaction_OrderPrompt
+                : ViewModelResources.DeleteTransaction_PaymentPrompt;
+            Delete = new BasicCommand(DoDelete);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+        }
+
         #region Public Properties
 
         public Transaction Transaction { get; private set; }

@@ -6,6 +6,7 @@ using KSMVVM.WPF;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
@@ -26,12 +27,11 @@ namespace Inventory.Program.ViewModel
             PrimaryProgramOptions options = PersistenceContainer.Options.GetPrimaryProgramOptions();
             ItemSearchOptions searchOptions = new ItemSearchOptions
             {
-                Include = InventoryIncludeSetting.OnlyRestock,
+                Include = InventoryIncludeSetting.All,
                 ItemsPerPage = options.SearchItemsPerPage
             };
-            // Only the first page of restock items is shown, at most SearchItemsPerPage of them.
-            // The export itself is handed the whole inventory store.
-            DisplayItems = PersistenceContainer.Inventory.GetItems(searchOptions, 0);
+            // The preview holds every item, as the export writes the whole inventory store.
+            DisplayItems = PersistenceContainer.Inventory.GetEnumerableForPages(searchOptions).SelectMany(page => page).ToList();
             ExportCommand = new CustomCommand((x) => { DoExport(); });
         }
 

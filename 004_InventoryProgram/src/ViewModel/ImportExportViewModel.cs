@@ -20,6 +20,14 @@ namespace Inventory.Program.ViewModel {
     /// </summary>
     public sealed class ImportExportViewModel : NavigatableViewModelBase {
 
+        public ImportExportViewModel(IAppNavigationService nav)
+            : base(nav) {
+            ImportInventoryLink = new CustomCommand(GoToImportInventory);
+            ExportInventoryLink = new CustomCommand(GoToExportInventory);
+            ExportAllLink = new CustomCommand(GoToExportAll);
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
 
 
         public ICommand ImportInventoryLink { get; private set; }

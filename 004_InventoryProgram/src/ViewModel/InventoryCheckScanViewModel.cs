@@ -121,6 +121,18 @@ namespace Inventory.Program.ViewModel
         private InventoryItem _selectedInventoryItem;
         private InventoryCheckItem _selectedCheckItem;
 
+        public InventoryCheckScanViewModel(IAppNavigationService nav)
+            : base(nav)
+        {
+            EnteredItems = new BindingList<InventoryCheckItem>();
+            EnteredItems.ListChanged += EnteredItemsListChanged;
+
+            AddItemCommand = new BasicCommand(AddItemToList, CanAddItemToList);
+            RemoveItemCommand = new BasicCommand(RemoveItemFromList, CanRemoveItemFromList);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+            NextPage = new BasicCommand(DoFinish, CanFinish);
+        }
+
         public bool IsPartialCheck
         {
             get;

@@ -33,6 +33,31 @@ namespace Inventory.Program.ViewModel {
         }
 
 
+        /// <summary>
+        /// Loads every item for editing; the page reports both the notices and its own validity.
+        /// </summary>
+        public InventoryPriceUpdateViewModel(IAppNavigationService nav, INotifier notifier, IValidatablePage view)
+            : base(nav) {
+            Notifier = notifier;
+            View = view;
+
+            var items = new List<PriceItem>();
+            var options = new ItemSearchOptions { SearchText = string.Empty, ItemsPerPage = 100, Include = InventoryIncludeSetting.All, SortBy = InventorySortBy.Name };
+            foreach (var page in PersistenceContainer.Inventory.GetEnumerableForPages(options)) {
+                foreach (var item in page) {
+                    items.Add(new PriceItem(item));
+                }
+            }
+            InventoryItems = items;
+            InventoryView = System.Windows.Data.CollectionViewSource.GetDefaultView(InventoryItems);
+            InventoryView.Filter = OnFilter;
+
+            Finish = new BasicCommand(DoFinish, CanFinish);
+            Cancel = new BasicCommand(() => this.Nav.GoBack());
+            DoFilter = new BasicCommand(RefreshFilter);
+            ClearFilter = new BasicCommand(ResetFilter);
+        }
+
         public INotifier Notifier { get; private set; }
         public IValidatablePage View { get; private set; }
 
@@ -86,10 +111,10 @@ namespace Inventory.Program.ViewModel {
 
             //leaving the sub-statements in the () to avoid + and || confusion as per compiler warning
             var searchText = _filterText.ToUpperInvariant();
-            // A null Name, Number or Description would throw here.
-            return (testItem.Name.ToUpperInvariant().Contains(searchText))
-                || (testItem.Number.ToUpperInvariant().Contains(searchText))
-                || (testItem.Description.ToUpperInvariant().Contains(searchText));
+            // An item without a number or description is matched on what it has.
+            return ((testItem.Name ?? String.Empty).ToUpperInvariant().Contains(searchText))
+                || ((testItem.Number ?? String.Empty).ToUpperInvariant().Contains(searchText))
+                || ((testItem.Description ?? String.Empty).ToUpperInvariant().Contains(searchText));
         }
 
         /// <summary>

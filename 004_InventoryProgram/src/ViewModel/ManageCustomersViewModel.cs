@@ -10,6 +10,13 @@ namespace Inventory.Program.ViewModel {
     /// </summary>
     public sealed class ManageCustomersViewModel : NavigatableViewModelBase {
 
+        public ManageCustomersViewModel(IAppNavigationService nav)
+            : base(nav) {
+            CustomersLink = new BasicCommand(ShowCustomers);
+            StatementsLink = new BasicCommand(ShowStatements, CanShowStatements);
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
         public ICommand CustomersLink { get; private set; }
         public ICommand StatementsLink { get; private set; }
         public ICommand GoBack { get; private set; }

@@ -10,6 +10,14 @@ namespace Inventory.Program.ViewModel {
     /// </summary>
     public sealed class ManageInventoryViewModel : NavigatableViewModelBase {
 
+        public ManageInventoryViewModel(IAppNavigationService nav)
+            : base(nav) {
+            InventoryLink = new BasicCommand(ShowInventory);
+            CheckInventoryLink = new BasicCommand(ShowCheckInventory, CanCheckInventory);
+            UpdatePricesLink = new BasicCommand(ShowUpdatePrices, CanUpdatePrices);
+            GoBack = new BasicCommand(() => Nav.GoBack());
+        }
+
 
         public ICommand InventoryLink { get; private set; }
         public ICommand CheckInventoryLink { get; private set; }

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Inventory.UI;
 using Inventory.Common.TransactionInformation;
 using Inventory.Common.CustomerInformation;
+using KSMVVM.WPF;
 
 namespace Inventory.Program.ViewModel
 {
@@ -12,6 +13,16 @@ namespace Inventory.Program.ViewModel
     public sealed class SelectCustomerViewModel : NavigatableViewModelBase
     {
         private Customer _selectedCustomer;
+
+        public SelectCustomerViewModel(IAppNavigationService nav, Transaction transaction)
+            : base(nav)
+        {
+            Transaction = transaction;
+            CustomerSearcher = PersistenceContainer.NewCustomerSearcher();
+            ChooseSelectedCustomer = new BasicCommand(DoChooseSelectedCustomer, ChooseSelectedCustomerCanExecute);
+            NewCustomer = new BasicCommand(DoNewCustomer);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+        }
 
         public Transaction Transaction { get; private set; }
 

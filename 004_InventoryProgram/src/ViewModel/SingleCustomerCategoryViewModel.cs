@@ -14,6 +14,20 @@ namespace Inventory.Program.ViewModel
         private bool _willLoseDataOnNavigate;
         private IValidatablePage _page;
 
+        public SingleCustomerCategoryViewModel(IAppNavigationService nav, IValidatablePage page, CustomerCategory category, Customer customer)
+            : base(nav)
+        {
+            _page = page;
+            Category = category;
+            Customer = customer;
+            Save = new BasicCommand(DoAccept, CanAccept);
+            Cancel = new BasicCommand(() =>
+            {
+                WillLoseDataOnNavigate = false;
+                Nav.GoBack();
+            });
+        }
+
         public CustomerCategory Category { get; private set; }
 
         public Customer Customer { get; private set; }

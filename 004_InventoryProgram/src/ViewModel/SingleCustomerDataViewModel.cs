@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Inventory.Common.CustomerInformation;
 using Inventory.Common.Extensions;
 using Inventory.UI;
+using KSMVVM.WPF;
 
 namespace Inventory.Program.ViewModel
 {
@@ -23,6 +25,43 @@ namespace Inventory.Program.ViewModel
         /// </summary>
         private TData _oldData;
         private TData _currentData;
+
+        /// <summary>
+        /// An entry already in the customer's list is edited on a copy, which replaces it on
+        /// Accept; any other entry is new and is added on Accept.
+        /// </summary>
+        public SingleCustomerDataViewModel(IAppNavigationService nav, Customer customer, TData data)
+            : base(nav)
+        {
+            Customer = customer;
+            if (CustomerList(customer).Cast<object>().Any(d => ReferenceEquals(d, data)))
+            {
+                _oldData = data;
+                _currentData = (TData)data.CopyData();
+            }
+            else
+            {
+                _currentData = data;
+            }
+
+            CurrentDescription = data.Description;
+            _willLoseDataOnNavigate = true;
+            Accept = new BasicCommand(DoAccept, AcceptCanExecute);
+            Cancel = new BasicCommand(DoCancel);
+        }
+
+        private static System.Collections.IEnumerable CustomerList(Customer customer)
+        {
+            if (typeof(TData) == typeof(CustomerAddress))
+            {
+                return customer.Addresses;
+            }
+            if (typeof(TData) == typeof(CustomerPhoneNumber))
+            {
+                return customer.PhoneNumbers;
+            }
+            return customer.EmailAddresses;
+        }
 
         public ICommand Accept { get; private set; }
 

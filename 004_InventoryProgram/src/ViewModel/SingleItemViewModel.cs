@@ -83,6 +83,8 @@ namespace Inventory.Program.ViewModel
       _page = page;
       Item = item;
       _saveWorkInProgressData = true;
+      // Only a new item can clash with the name or number of a stored one.
+      _checkForWarnings = item.Id == 0;
       WorkInProgressGridVisibility = Visibility.Collapsed;
 
       CategoryItemsSource = PersistenceContainer.Inventory.AllItemCategories;
@@ -111,6 +113,7 @@ namespace Inventory.Program.ViewModel
         if (Item.Id == 0)
         {
           Item = new InventoryItem() { TrackInventoryQuantity = true };
+          _checkForWarnings = true;
         }
         else
         {

@@ -77,6 +77,45 @@ namespace Inventory.Program.ViewModel
         }
         #endregion
 
+        /// <summary>
+        /// Edits the order through its view model; changes mark the page dirty and are kept as a
+        /// draft.
+        /// </summary>
+        private SingleOrderViewModel(OrderViewModel order, IAppNavigationService nav, IValidatablePage page)
+            : base(nav)
+        {
+            _order = order;
+            Page = page;
+            _wipGridVisibility = Visibility.Collapsed;
+            _itemRoundingErrorVisibility = Visibility.Collapsed;
+            _saveWorkInProgressData = true;
+            if (order.HasCustomerId)
+            {
+                _currentCustomer = PersistenceContainer.Customer.GetCustomer(order.CustomerId);
+            }
+
+            var options = PersistenceContainer.Options.GetPrimaryProgramOptions();
+            SalesTaxText = order.SalesTaxPercentage.ToFormattedPercentageString(CultureInfo.CurrentCulture);
+            // With automatic numbering the number is given on the first save.
+            OrderNumberEnabled = !options.HasNextOrderNumber;
+
+            Order.PropertyChanged += Order_PropertyChanged;
+            Order.Items.ListChanged += Order_ListChanged;
+
+            SelectCustomer = new KSMVVM.WPF.CustomCommand(SelectCustomerAction);
+            ClearCustomer = new BasicCommand(ClearCustomerAction, CanClearCustomer);
+            AddOrderItem = new BasicCommand(AddOrderItemAction, CanAddOrderItem);
+            RemoveOrderItem = new BasicCommand(RemoveOrderItemAction, CanRemoveOrderItem);
+            Checkout = new BasicCommand(CheckoutAction, CanSave);
+            Save = new BasicCommand(SaveAction, CanSave);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+            Delete = new BasicCommand(DeleteAction);
+            AddSpecialOrderItem = new BasicCommand(AddSpecialOrderItemAction);
+            WorkInProgressReset = new BasicCommand(WorkInProgressResetAction);
+            MoveSelectedItemUp = new BasicCommand(MoveSelectedItemUpAction, CanMoveSelectedItemUp);
+            MoveSelectedItemDown = new BasicCommand(MoveSelectedItemDownAction, CanMoveSelectedItemDown);
+        }
+
         #region Properties
         public System.Windows.Input.ICommand SelectCustomer { get; private set; }
         public System.Windows.Input.ICommand ClearCustomer { get; private set; }

@@ -22,6 +22,29 @@ namespace Inventory.Program.ViewModel
         private bool _saveWorkInProgressData = false;
 
         /// <summary>
+        /// Edits the payment; changes mark the page dirty and are kept as a draft.
+        /// </summary>
+        private SinglePaymentViewModel(Payment payment, IAppNavigationService nav, IValidatablePage page)
+            : base(nav)
+        {
+            _payment = payment;
+            _page = page;
+            _saveWorkInProgressData = true;
+            Payment.PropertyChanged += Payment_PropertyChanged;
+
+            // With automatic numbering the number is given on the first save.
+            EnableNumberEdit = !PersistenceContainer.Options.GetPrimaryProgramOptions().HasNextPaymentNumber;
+            PaymentMethodItemsSource = PersistenceContainer.Transaction.PaymentMethods;
+
+            Finish = new BasicCommand(ExecuteFinish, CanSave);
+            Save = new BasicCommand(ExecuteSave, CanSave);
+            Cancel = new BasicCommand(() => Nav.GoBack());
+            SelectCustomer = new BasicCommand(DoSelectCustomer);
+            DeletePayment = new BasicCommand(DoDeletePayment);
+            WorkInProgressReset = new BasicCommand(DoWorkInProgressReset);
+        }
+
+        /// <summary>
         /// Returns a new view model for a new payment.
         /// Loads data from work in progress if it is present.
         /// </summary>
