@@ -118,6 +118,9 @@ namespace Inventory.Program
 
         private void BasePage_LoadedBase(object sender, RoutedEventArgs e)
         {
+            // Pages refresh their state when loaded, so the commands are asked again what they
+            // can do.
+            CommandManager.InvalidateRequerySuggested();
             _navigationService = this.NavigationService;
             if (_navigationService != null)
             {

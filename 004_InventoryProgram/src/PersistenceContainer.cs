@@ -33,6 +33,8 @@ namespace Inventory.Program
             WorkInProgressPersistence = new WorkInProgressPersistence(GetFullPath("wip"));
             // Reads the primary program options at load time, so Options must be assigned first.
             UpdateNotifier = new UpdateNotifier(new Uri("http://api.updates.example/inventory/version"), System.Reflection.Assembly.GetExecutingAssembly().GetName().Version, Options.GetPrimaryProgramOptions());
+            // Saved options reach the update check at once, so proxy settings need no restart.
+            Options.OptionsPersistenceChanged += (sender, e) => UpdateNotifier.RefreshProgramOptions(e.NewData);
         }
 
         public static IOptionsPersistence Options { get; private set; }

@@ -276,24 +276,29 @@ namespace Inventory.Tests
 
 	public class UpdateNotifierTests
 	{
-		[Fact]
-		public async Task ReadsTheServerVersionOrNullWhenNothingAnswers()
+		/// <summary>Answers one request on 127.0.0.1 with the given version document.</summary>
+		private static Task ServeOnce(TcpListener listener, string body)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			var serve = Task.Run(() =>
+			return Task.Run(() =>
 			{
 				using (var client = listener.AcceptTcpClient())
 				using (var stream = client.GetStream())
 				{
 					var buffer = new byte[4096];
 					stream.Read(buffer, 0, buffer.Length);
-					var body = "<version>2.1</version>";
 					var response = "HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body;
 					stream.Write(Encoding.ASCII.GetBytes(response));
 				}
 			});
+		}
+
+		[Fact]
+		public async Task ReadsTheServerVersionOrNullWhenNothingAnswers()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			var serve = ServeOnce(listener, "<version>2.1</version>");
 
 			var notifier = new UpdateNotifier(new Uri("http://127.0.0.1:" + port + "/version"), new Version(1, 0));
 			Assert.Equal(new Version(2, 1), await notifier.GetServerVersionAsync());
@@ -302,6 +307,24 @@ namespace Inventory.Tests
 
 			var nobody = new UpdateNotifier(new Uri("http://127.0.0.1:" + port + "/version"), new Version(1, 0));
 			Assert.Null(nobody.GetServerVersion());
+		}
+
+		[Fact]
+		public async Task RefreshedOptionsReplaceABadProxy()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			var options = new PrimaryProgramOptions { UseProxyServer = true, ProxyAddress = "not a host", ProxyPort = 1 };
+			var notifier = new UpdateNotifier(new Uri("http://127.0.0.1:" + port + "/version"), new Version(1, 0), options);
+			Assert.Null(notifier.GetServerVersion());
+
+			var serve = ServeOnce(listener, "<version>3.0</version>");
+			options.UseProxyServer = false;
+			notifier.RefreshProgramOptions(options);
+			Assert.Equal(new Version(3, 0), notifier.GetServerVersion());
+			await serve;
+			listener.Stop();
 		}
 	}
 }

@@ -50,8 +50,10 @@ namespace Inventory.Common.Update
             // up to the request timeout.
             lock (_serverVersionLock)
             {
-                // When the proxy is turned off, Proxy keeps whatever value it already had; nothing
-                // here resets it to null.
+                // Each refresh starts from the new options: with the proxy turned off, requests go
+                // direct again, and a corrected address clears an earlier error.
+                this._proxyServerError = false;
+                this.Proxy = null;
                 if (programOptions.UseProxyServer)
                 {
                     try
@@ -60,9 +62,8 @@ namespace Inventory.Common.Update
                     }
                     catch (UriFormatException)
                     {
-                        // This class only ever sets this flag to true, so after one bad proxy
-                        // address every later GetServerVersion call on this instance returns null
-                        // without making a request.
+                        // Until the next refresh, every GetServerVersion call on this instance
+                        // returns null without making a request.
                         this._proxyServerError = true;
                     }
                 }

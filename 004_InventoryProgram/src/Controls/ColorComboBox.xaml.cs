@@ -36,6 +36,12 @@ namespace Inventory.Program.Controls
             selectionPopup.IsOpen = true;
         }
 
+        private void ColorGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The grid's selected value is bound to SelectedColor; a choice closes the list.
+            selectionPopup.IsOpen = false;
+        }
+
         /// <summary>
         /// Gets or sets the selected color.
         /// </summary>

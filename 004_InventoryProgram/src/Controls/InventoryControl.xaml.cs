@@ -29,7 +29,6 @@ namespace Inventory.Program.Controls
             // Rows are coloured by stock status with the colours of the interface options.
             inventoryDataGrid.RowStyleSelector = new InventoryStyleSelector();
             quantityColumn.Visibility = _model.QuantityFieldsVisibility;
-            statusColumn.Visibility = _model.QuantityFieldsVisibility;
             _model.ExactNumberSearchSuccessful += (sender, e) =>
             {
                 var handler = ExactNumberSearchSuccessful;

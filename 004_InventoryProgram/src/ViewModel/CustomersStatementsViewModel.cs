@@ -247,7 +247,9 @@ namespace Inventory.Program.ViewModel
             }
             // The pages are laid out for the paper size picked in the print dialog.
             PrintableFlowDocument doc = new PrintableFlowDocument(linesToPrint, printDialog.PrintTicket.PageMediaSize);
-            printDialog.PrintDocument(doc.DocumentPaginator, ViewModelResources.CustomersStatements_PrintDescriptionFormat);
+            printDialog.PrintDocument(doc.DocumentPaginator, string.Format(System.Globalization.CultureInfo.CurrentCulture,
+                ViewModelResources.CustomersStatements_PrintDescriptionFormat,
+                StartOfBillingPeriod.Value.ToShortDateString(), DateTime.Now.ToShortDateString()));
         }
 
         /// <summary>
@@ -270,9 +272,8 @@ namespace Inventory.Program.ViewModel
         /// </summary>
         private List<TransactionSummary> GetAllTransactions(Customer customer)
         {
-            // .Value throws if StartOfBillingPeriod is null. The print path is guarded by
-            // CanPrintAll, but the individual path is guarded only by CanPrintIndividual, which
-            // does not check the date.
+            // .Value throws if StartOfBillingPeriod is null; CanPrintAll and CanPrintIndividual
+            // both check the date.
             TransactionSearchOptions options = new TransactionSearchOptions
             {
                 FromDate = StartOfBillingPeriod.Value, //Nullability was checked before we got here
@@ -325,7 +326,7 @@ namespace Inventory.Program.ViewModel
 
         private Boolean CanPrintIndividual()
         {
-            return this.SelectedCustomer != null;
+            return this.SelectedCustomer != null && StartOfBillingPeriod != null;
         }
 
         #endregion Command properties

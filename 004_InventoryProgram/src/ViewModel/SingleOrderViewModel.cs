@@ -603,8 +603,11 @@ namespace Inventory.Program.ViewModel
 
         private void MoveSelectedItemUpAction()
         {
-            // Moves the selected line one place toward the start of the list.
-            Order.Items.MoveBack(SelectedOrderItem);
+            // Moves the selected line one place toward the start of the list, in the order itself
+            // too, so that it is saved and printed in the order shown.
+            var selected = SelectedOrderItem;
+            MoveInOrderData(() => Order.Data.Items.MoveBack(selected.Data));
+            Order.Items.MoveBack(selected);
         }
         private bool CanMoveSelectedItemUp()
         {
@@ -613,8 +616,27 @@ namespace Inventory.Program.ViewModel
 
         private void MoveSelectedItemDownAction()
         {
-            // Moves the selected line one place toward the end of the list.
-            Order.Items.MoveForward(SelectedOrderItem);
+            // Moves the selected line one place toward the end of the list, in the order too.
+            var selected = SelectedOrderItem;
+            MoveInOrderData(() => Order.Data.Items.MoveForward(selected.Data));
+            Order.Items.MoveForward(selected);
+        }
+
+        /// <summary>
+        /// Reorders the order's own lines without list notices, which would make the order view
+        /// model rebuild its line models; the move in Order.Items that follows is the one shown.
+        /// </summary>
+        private void MoveInOrderData(Action move)
+        {
+            Order.Data.Items.RaiseListChangedEvents = false;
+            try
+            {
+                move();
+            }
+            finally
+            {
+                Order.Data.Items.RaiseListChangedEvents = true;
+            }
         }
         private bool CanMoveSelectedItemDown()
         {

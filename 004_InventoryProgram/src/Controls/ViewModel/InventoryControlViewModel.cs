@@ -199,10 +199,10 @@ namespace Inventory.Program.Controls.ViewModel
         /// </summary>
         public void EnableRestockMode()
         {
-            // SearchOptions is not updated here, so the bound options can differ from the restock
-            // search the searcher runs.
+            // SearchOptions follows, so the bound options show the restock search the searcher runs.
             Searcher.NewSearch(ItemSearchOptions.RestockDefaultFrom(PersistenceContainer.Options.GetPrimaryProgramOptions()));
             UpdateSearchProperties();
+            SearchOptions = Searcher.CurrentOptions;
         }
 
         private void OnExactNumberSearchSuccessful(InventoryItem item)
