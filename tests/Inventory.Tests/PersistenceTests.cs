@@ -331,6 +331,7 @@ namespace Inventory.Tests
 			var newOrder = new Order(0.07M, RoundingType.RoundUp, true) { Notes = "draft" };
 			newOrder.Items.Add(new OrderItem { Name = "Special", UnitPrice = 3, InvoiceQuantity = 2 });
 			s.Wip.Save(newOrder);
+			s.Wip.Save(new Order { Id = 3, Notes = "edited order" });
 			s.Wip.Save(new InventoryItem { Id = 4, Name = "Edited item" });
 			s.Wip.Save(new Customer { Id = 5, Name = "Edited customer" });
 			s.Wip.Save(new Payment { Id = 6, CustomerId = 5, Amount = 2 });
@@ -339,9 +340,11 @@ namespace Inventory.Tests
 			Assert.Equal(6M, s.Wip.Get<Order>().Subtotal);
 			Assert.Equal("Edited item", s.Wip.Get<InventoryItem>(4).Name);
 			Assert.True(s.Wip.HasAnyDataForExisting());
-			Assert.Equal(new long[] { 4, 5, 6 }, s.Wip.AllExistingData().Select(m => m.Id).OrderBy(i => i));
+			Assert.Equal("edited order", s.Wip.Get<Order>(3).Notes);
+			Assert.Equal(new long[] { 3, 4, 5, 6 }, s.Wip.AllExistingData().Select(m => m.Id).OrderBy(i => i));
 
 			s.Wip.Delete<Order>();
+			s.Wip.Delete<Order>(3);
 			s.Wip.Delete<InventoryItem>(4);
 			s.Wip.Delete<Customer>(5);
 			s.Wip.Delete<Payment>(6);
