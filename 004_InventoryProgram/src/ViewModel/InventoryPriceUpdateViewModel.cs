@@ -3,6 +3,7 @@ using Inventory.UI;
 using KSMVVM.WPF.ViewModel;
 using System.Windows.Input;
 using System.Collections.Generic;
+using System.Linq;
 using KSMVVM.WPF;
 using Inventory.Program.Resources;
 using System;
@@ -41,14 +42,9 @@ namespace Inventory.Program.ViewModel {
             Notifier = notifier;
             View = view;
 
-            var items = new List<PriceItem>();
             var options = new ItemSearchOptions { SearchText = string.Empty, ItemsPerPage = 100, Include = InventoryIncludeSetting.All, SortBy = InventorySortBy.Name };
-            foreach (var page in PersistenceContainer.Inventory.GetEnumerableForPages(options)) {
-                foreach (var item in page) {
-                    items.Add(new PriceItem(item));
-                }
-            }
-            InventoryItems = items;
+            InventoryItems = PersistenceContainer.Inventory.GetEnumerableForPages(options)
+                .SelectMany(page => page).Select(item => new PriceItem(item)).ToList();
             InventoryView = System.Windows.Data.CollectionViewSource.GetDefaultView(InventoryItems);
             InventoryView.Filter = OnFilter;
 

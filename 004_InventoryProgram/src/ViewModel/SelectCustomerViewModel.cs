@@ -18,7 +18,6 @@ namespace Inventory.Program.ViewModel
             : base(nav)
         {
             Transaction = transaction;
-            CustomerSearcher = PersistenceContainer.NewCustomerSearcher();
             ChooseSelectedCustomer = new BasicCommand(DoChooseSelectedCustomer, ChooseSelectedCustomerCanExecute);
             NewCustomer = new BasicCommand(DoNewCustomer);
             Cancel = new BasicCommand(() => Nav.GoBack());
