@@ -3,5 +3,5 @@ namespace Inventory.Common
     /// <summary>
     /// Labor lines are kept apart from physical stock items.
     /// </summary>
-    public enum ItemCategory { Item = 0, Labor = 1, Unknown }
+    public enum ItemCategory { Item, Labor, Unknown }
 }

@@ -11,9 +11,6 @@ namespace Inventory.Common
 		public ItemNotFoundException(long id)
 			: base(string.Format(CultureInfo.InvariantCulture, "Item not found: {0}", id))
 		{
-			this.Id = id;
 		}
-
-		public long Id { get; private set; }
 	}
 }

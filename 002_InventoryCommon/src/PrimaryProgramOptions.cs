@@ -7,11 +7,10 @@ using Inventory.Common.Resources;
 namespace Inventory.Common
 {
 	/// <summary>
-	/// The program's main settings, saved to the options file by XmlSerializer. Equality and
-	/// hashing cover every setting. A new instance holds the defaults, so settings missing from an
-	/// older options file keep them.
+	/// The program's main settings, saved to the options file by XmlSerializer. A new instance
+	/// holds the defaults, so settings missing from an older options file keep them.
 	/// </summary>
-	public sealed class PrimaryProgramOptions : INotifyPropertyChanged, IEquatable<PrimaryProgramOptions>
+	public sealed class PrimaryProgramOptions : INotifyPropertyChanged
 	{
 		private const string DefaultInvoiceFormatFileName = "Content\\Order Format.xaml";
 		private const string DefaultOrderSpilloverFileName = "Content\\Order Continued Format.xaml";
@@ -339,84 +338,6 @@ namespace Inventory.Common
 			{
 				handler(this, new PropertyChangedEventArgs(name));
 			}
-		}
-
-		public override bool Equals(object obj)
-		{
-			return Equals(obj as PrimaryProgramOptions);
-		}
-
-		public bool Equals(PrimaryProgramOptions other)
-		{
-			if (other == null)
-			{
-				return false;
-			}
-
-			// This must cover the same fields as GetHashCode.
-			return _companyName == other._companyName
-				&& _defaultSalesTax == other._defaultSalesTax
-				&& _roundingType == other._roundingType
-				&& _trackInventoryQuantities == other._trackInventoryQuantities
-				&& _searchItemsPerPage == other._searchItemsPerPage
-				&& _showFirstRun == other._showFirstRun
-				&& _updateNotificationEnabled == other._updateNotificationEnabled
-				&& _useProxyServer == other._useProxyServer
-				&& _proxyAddress == other._proxyAddress
-				&& _proxyPort == other._proxyPort
-				&& _nextOrderNumber == other._nextOrderNumber
-				&& _nextPaymentNumber == other._nextPaymentNumber
-				&& _invoiceFormatFileName == other._invoiceFormatFileName
-				&& _orderSpilloverFileName == other._orderSpilloverFileName
-				&& _statementFormatFileName == other._statementFormatFileName
-				&& _statementSpilloverFileName == other._statementSpilloverFileName
-				&& _statementSortDirection == other._statementSortDirection;
-		}
-
-		public override int GetHashCode()
-		{
-			unchecked
-			{
-				int result = 19;
-				result = result * 23 + (_companyName == null ? 0 : _companyName.GetHashCode());
-				result = result * 23 + _defaultSalesTax.GetHashCode();
-				result = result * 23 + _roundingType.GetHashCode();
-				result = result * 23 + _trackInventoryQuantities.GetHashCode();
-				result = result * 23 + _searchItemsPerPage.GetHashCode();
-				result = result * 23 + _showFirstRun.GetHashCode();
-				result = result * 23 + _updateNotificationEnabled.GetHashCode();
-				result = result * 23 + _useProxyServer.GetHashCode();
-				result = result * 23 + (_proxyAddress == null ? 0 : _proxyAddress.GetHashCode());
-				result = result * 23 + _proxyPort.GetHashCode();
-				result = result * 23 + (_nextOrderNumber == null ? 0 : _nextOrderNumber.GetHashCode());
-				result = result * 23 + (_nextPaymentNumber == null ? 0 : _nextPaymentNumber.GetHashCode());
-				result = result * 23 + (_invoiceFormatFileName == null ? 0 : _invoiceFormatFileName.GetHashCode());
-				result = result * 23 + (_orderSpilloverFileName == null ? 0 : _orderSpilloverFileName.GetHashCode());
-				result = result * 23 + (_statementFormatFileName == null ? 0 : _statementFormatFileName.GetHashCode());
-				result = result * 23 + (_statementSpilloverFileName == null ? 0 : _statementSpilloverFileName.GetHashCode());
-				result = result * 23 + _statementSortDirection.GetHashCode();
-				return result;
-			}
-		}
-
-		public static bool operator ==(PrimaryProgramOptions lhs, PrimaryProgramOptions rhs)
-		{
-			if (object.ReferenceEquals(lhs, rhs))
-			{
-				return true;
-			}
-
-			if (object.ReferenceEquals(lhs, null) || object.ReferenceEquals(rhs, null))
-			{
-				return false;
-			}
-
-			return lhs.Equals(rhs);
-		}
-
-		public static bool operator !=(PrimaryProgramOptions lhs, PrimaryProgramOptions rhs)
-		{
-			return !(lhs == rhs);
 		}
 
 		public PrimaryProgramOptions Copy()

@@ -483,7 +483,7 @@ namespace Inventory.Persistence.SingleUser
         }
 
         /// <summary>
-        /// Phone search runs only when SearchBy is not Default and there is text to search. Any
+        /// Phone search runs only when SearchBy is PhoneNumber and there is text to search. Any
         /// other combination searches by name or number, including an empty text with a phone
         /// search mode.
         /// </summary>
@@ -624,8 +624,8 @@ namespace Inventory.Persistence.SingleUser
         }
 
         /// <summary>
-        /// Always counts with the name-or-number filter, whatever SearchBy is set to. Its WHERE
-        /// clause matches GetCustomersByNameOrNumber.
+        /// Counts what GetCustomers pages through: customers with a matching normalized phone
+        /// number for a phone search, else with the WHERE clause of GetCustomersByNameOrNumber.
         /// </summary>
         public override long GetCount(CustomerSearchOptions options)
         {
@@ -637,7 +637,16 @@ namespace Inventory.Persistence.SingleUser
                 {
                     selectCommand.CommandType = CommandType.Text;
                     selectCommand.CommandText = "SELECT COUNT(*) FROM Customers ";
-                    if (!string.IsNullOrEmpty(options.SearchText))
+                    if (options.SearchBy == CustomerSearchBy.PhoneNumber && !string.IsNullOrEmpty(options.SearchText))
+                    {
+                        selectCommand.CommandText += "WHERE customerid IN (SELECT customerid FROM PhoneNumbers WHERE normalizednumber LIKE @phone) ";
+                        selectCommand.Parameters.Add(new SQLiteParameter("@phone", "%" + CustomerPhoneNumber.NormalizePhoneNumber(options.SearchText, true) + "%"));
+                        if (!options.ShowHidden)
+                        {
+                            selectCommand.CommandText += "AND ishidden = 0";
+                        }
+                    }
+                    else if (!string.IsNullOrEmpty(options.SearchText))
                     {
                         string searchText = "%" + options.SearchText.Trim() + "%";
                         selectCommand.CommandText += "WHERE (name LIKE @partialname OR number LIKE @partialname) ";

@@ -644,7 +644,8 @@ namespace Inventory.Persistence.SingleUser
             // A missing bound falls back to the defaults on TransactionSearchOptions, so both date
             // parameters are always supplied.
             DateTime fromDate = options.FromDate ?? TransactionSearchOptions.DefaultFromDate;
-            DateTime toDate = options.ToDate ?? TransactionSearchOptions.DefaultToDate;
+            // A To date counts to the end of its day, as a date picker hands on its midnight.
+            DateTime toDate = options.ToDate.HasValue ? options.ToDate.Value.Date.AddTicks(TimeSpan.TicksPerDay - 1) : TransactionSearchOptions.DefaultToDate;
 
             // Dates go through the same database format used on insert, so the text comparison in
             // SQL matches the stored values.

@@ -116,10 +116,22 @@ namespace Inventory.Program
                 StartupHelper.UserDataSetup();
             }
             
+            // The formats and the shipped templates are found relative to the program's folder,
+            // whichever folder it was started from.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
             // Exposed so other code can wait for user data to finish loading.
             LoadTask = Task.Factory.StartNew(() => PersistenceContainer.LoadForSingleUser());
+            // WPF only merges resources on the UI thread.
             LoadTask.ContinueWith(x =>
             {
+                // A failed load is rethrown on the dispatcher, so the error window shows and logs
+                // its cause.
+                if (x.IsFaulted)
+                {
+                    Dispatcher.BeginInvoke(new Action(() => x.GetAwaiter().GetResult()));
+                    return;
+                }
                 if (!PersistenceContainer.Options.UseHighContrastColors())
                 {
                     LoadFlashyStyles();
@@ -137,7 +149,6 @@ namespace Inventory.Program
                         LoadFlashyStyles();
                     }
                 };
-            // WPF only merges resources on the UI thread.
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }

@@ -35,8 +35,8 @@ namespace Inventory.Program
          ((Application.Current as App).LoadTask).ContinueWith((Task x) =>
             {
                // Runs only after the app's load task completed successfully, on the UI thread, so
-               // persistence is ready and frame navigation is allowed. If loading fails or is
-               // cancelled, the window stays hidden.
+               // persistence is ready and frame navigation is allowed. If loading fails, App shows
+               // the error window instead.
                if (PersistenceContainer.Options.GetPrimaryProgramOptions().ShowFirstRun)
                {
                   mainFrame.Navigate(new FirstRunPage());
@@ -231,14 +231,7 @@ namespace Inventory.Program
          // it was before - it'll be the same as execute save (which is implied).
          Keyboard.FocusedElement.RefreshFocus();
 
-         // may be fairly new and nothing loaded yet...
-         if (mainFrame == null || !(mainFrame.Content is BasePage))
-         {
-            return;
-         }
-
-         // Execute save strategy!
-         (mainFrame.Content as BasePage).SaveCommand.Execute(null);
+         // The menu item's command runs the page's save after this Click.
       }
 
       private void PrintMenuItem_Click(object sender, RoutedEventArgs e)
@@ -248,13 +241,7 @@ namespace Inventory.Program
          // it was before - it'll be the same as execute save (which is implied).
          Keyboard.FocusedElement.RefreshFocus();
 
-         // may be fairly new and nothing loaded yet...
-         if (mainFrame == null || !(mainFrame.Content is BasePage))
-         {
-            return;
-         }
-
-         (mainFrame.Content as BasePage).PrintCommand.Execute(null);
+         // The menu item's command runs the page's print after this Click.
       }
 
       private void ExitMenuItem_Click(object sender, RoutedEventArgs e)

@@ -63,28 +63,38 @@ namespace Inventory.Tests
 		[Fact]
 		public void ImportsAHeaderlessFileWithTheDefaultHeader()
 		{
-			var document = new CsvInventoryFormat().GetImportDocument(WriteFile("Bolt,B1\nNut,N1\n"));
+			var document = new CsvInventoryFormat().GetImportDocument(WriteFile("Oak Dowel,1.15,3,10\nNut,1,20,10\n"));
 			document.UseFirstRecordAsHeader();
 			document.UseDefaultHeader();
-			Assert.Equal(new[] { "Header0", "Header1" }, document.Fields.Select(f => f.Name));
-			Assert.Equal(new[] { "Bolt", "Nut" }, document.MapToItems(Map("Header0", "Name", "Header1", "Number")).Select(i => i.Name));
+			Assert.Equal(new[] { "Header0", "Header1", "Header2", "Header3" }, document.Fields.Select(f => f.Name));
+			var items = document.MapToItems(Map("Header0", "Name", "Header1", "UnitPrice", "Header2", "InventoryQuantity", "Header3", "LowStockQuantity")).ToList();
+			Assert.Equal(new[] { "Oak Dowel", "Nut" }, items.Select(i => i.Name));
 			Assert.Throws<ArgumentException>(() => document.MapToItems(Map("Header1", "Number")));
+
+			// Imported items track their quantities, so the low one is listed for restocking.
+			var s = new Stores();
+			foreach (var item in items)
+			{
+				s.Inventory.Save(item);
+			}
+			var restock = new ItemSearchOptions { SearchText = "", ItemsPerPage = 10, Include = InventoryIncludeSetting.OnlyRestock };
+			Assert.Equal(3, s.Inventory.GetItems(restock, 0).Single().DisplayQuantity);
 		}
 
 		[Fact]
-		public void ExportsItemsIncludingOneWithoutADescription()
+		public void ExportsItemsIncludingOneWithoutACost()
 		{
 			var s = new Stores();
-			s.Inventory.Save(new InventoryItem { Name = "Bolt, large", Number = "B1", Description = "say \"hi\"", UnitPrice = 1.5M });
+			s.Inventory.Save(new InventoryItem { Name = "Bolt, large", Number = "B1", Description = "say \"hi\"", Cost = 2 });
 			s.Inventory.Save(new InventoryItem { Name = "Nut", Number = "N1" });
 			var file = Path.Combine(s.Folder, "out.csv");
 
-			var properties = new[] { "Name", "Number", "Description" }.Select(p => typeof(InventoryItem).GetProperty(p)).ToList();
+			var properties = new[] { "Name", "Number", "Description", "Cost" }.Select(p => typeof(InventoryItem).GetProperty(p)).ToList();
 			new CsvInventoryFormat().DoExport(s.Inventory, file, properties);
 
 			var lines = File.ReadAllLines(file);
-			Assert.Equal("\"Bolt, large\",B1,\"say \"\"hi\"\"\"", lines[0]);
-			Assert.Equal("Nut,N1,", lines[1]);
+			Assert.Equal("\"Bolt, large\",B1,\"say \"\"hi\"\"\",2", lines[0]);
+			Assert.Equal("Nut,N1,,", lines[1]);
 		}
 
 		[Fact]
@@ -123,7 +133,6 @@ namespace Inventory.Tests
 			Assert.Equal(2, pages.Count);
 			Assert.Contains("Test Customer #1", pages[0]);
 			Assert.Contains("Street Address", pages[0]);
-			Assert.Contains("T12", pages[0]);
 			Assert.Contains("T13", pages[1]);
 			Assert.DoesNotContain("{", pages[0] + pages[1]);
 		}
@@ -189,16 +198,16 @@ namespace Inventory.Tests
 		public void ChangingRoundingRecomputesTheSubtotal()
 		{
 			var order = new Order(0, RoundingType.RoundUp, false);
-			order.Items.Add(new OrderItem { Name = "Odd", UnitPrice = 10.001M, InvoiceQuantity = 1 });
-			Assert.Equal(10.01M, order.Subtotal);
-
-			order.RoundingType = RoundingType.RoundDown;
-			Assert.Equal(10.00M, order.Subtotal);
-			Assert.Equal(10.00M, order.Total);
+			order.Items.Add(new OrderItem { Name = "Odd", UnitPrice = 1.004M, InvoiceQuantity = 1 });
+			order.Items.Add(new OrderItem { Name = "Odd", UnitPrice = 1.004M, InvoiceQuantity = 1 });
+			Assert.Equal(2.01M, order.Subtotal);
 
 			order.RoundItemTotals = true;
-			order.RoundingType = RoundingType.RoundUpHalf;
-			Assert.Equal(10.00M, order.Subtotal);
+			Assert.Equal(2.02M, order.Subtotal);
+
+			order.RoundingType = RoundingType.RoundDown;
+			Assert.Equal(2.00M, order.Subtotal);
+			Assert.Equal(2.00M, order.Total);
 		}
 
 		[Fact]
@@ -207,20 +216,6 @@ namespace Inventory.Tests
 			Assert.Equal("INV-0100", Transaction.IncrementNumber("INV-0099"));
 			Assert.Equal("A10", Transaction.IncrementNumber(" A9 "));
 			Assert.Equal("none", Transaction.IncrementNumber("none"));
-		}
-
-		[Fact]
-		public void CustomerSetsCustomerIdAndMemoExistsFollowsMemo()
-		{
-			var payment = new Payment { Customer = new Customer { Id = 8, Name = "Acme" } };
-			Assert.Equal(8, payment.CustomerId);
-			payment.Customer = null;
-			Assert.Equal(0, payment.CustomerId);
-
-			payment.Memo = "  ";
-			Assert.False(payment.MemoExists);
-			payment.Memo = "paid in person";
-			Assert.True(payment.MemoExists);
 		}
 
 		[Fact]

@@ -227,8 +227,12 @@ namespace Inventory.Tests
 
 			var byName = s.Customer.GetCustomers(new CustomerSearchOptions { SearchText = "acme", SearchBy = CustomerSearchBy.NameOrNumber, ItemsPerPage = 10 }, 0);
 			Assert.Equal(customer.Id, byName.Single().Id);
-			var byPhone = s.Customer.GetCustomers(new CustomerSearchOptions { SearchText = "555123", SearchBy = CustomerSearchBy.PhoneNumber, ItemsPerPage = 10 }, 0);
-			Assert.Equal(customer.Id, byPhone.Single().Id);
+			var hidden = new Customer { Name = "Hidden", IsHidden = true };
+			hidden.PhoneNumbers.Add(new CustomerPhoneNumber { PhoneNumber = "555-1234" });
+			s.Customer.Save(hidden);
+			var phoneSearch = new CustomerSearchOptions { SearchText = "555123", SearchBy = CustomerSearchBy.PhoneNumber, ItemsPerPage = 10 };
+			Assert.Equal(customer.Id, s.Customer.GetCustomers(phoneSearch, 0).Single().Id);
+			Assert.Equal(1, s.Customer.GetCount(phoneSearch));
 		}
 	}
 
@@ -262,6 +266,33 @@ namespace Inventory.Tests
 		}
 
 		[Fact]
+		public void EditingAnOrderOnCreditMovesBalanceAndStockByTheDifference()
+		{
+			var s = new Stores();
+			var bolt = new InventoryItem { Name = "Bolt", Number = "B1", UnitPrice = 10, TrackInventoryQuantity = true, InventoryQuantity = 5 };
+			var nut = new InventoryItem { Name = "Nut", Number = "N1", UnitPrice = 1, TrackInventoryQuantity = true, InventoryQuantity = 4 };
+			s.Inventory.Save(bolt);
+			s.Inventory.Save(nut);
+			var customer = new Customer { Name = "Acme" };
+			s.Customer.Save(customer);
+			var order = new Order(0, RoundingType.RoundUp, false) { CustomerId = customer.Id, IsOnCredit = true };
+			order.AddInventoryItem(bolt, 0, false);
+			order.AddInventoryItem(bolt, 0, false);
+			order.AddInventoryItem(nut, 0, false);
+			s.Transaction.Save(order);
+			Assert.Equal(21M, s.Customer.GetCustomer(customer.Id).Owes);
+
+			var edited = s.Transaction.GetOrder(order.Id);
+			edited.Items.Single(i => i.Id == bolt.Id).InvoiceQuantity = 3;
+			edited.RemoveItem(edited.Items.Single(i => i.Id == nut.Id));
+			s.Transaction.Save(edited);
+
+			Assert.Equal(30M, s.Customer.GetCustomer(customer.Id).Owes);
+			Assert.Equal(2, s.Inventory.GetItem(bolt.Id).InventoryQuantity);
+			Assert.Equal(4, s.Inventory.GetItem(nut.Id).InventoryQuantity);
+		}
+
+		[Fact]
 		public void PaymentsAreStoredFilteredAndDeleted()
 		{
 			var s = new Stores();
@@ -270,15 +301,15 @@ namespace Inventory.Tests
 			s.Customer.Save(first);
 			s.Customer.Save(second);
 
-			var payment = new Payment { CustomerId = first.Id, Amount = 12.5M, DateCreated = new DateTime(2021, 3, 1), PaymentMethod = "Cheque" };
+			var payment = new Payment { CustomerId = first.Id, Amount = 12.5M, DateCreated = new DateTime(2021, 3, 1, 10, 0, 0), PaymentMethod = "Cheque" };
 			s.Transaction.Save(payment);
 			s.Transaction.Save(new Payment { CustomerId = second.Id, Amount = 1, DateCreated = new DateTime(2021, 5, 1) });
 
 			Assert.Equal(12.5M, s.Transaction.GetPayment(payment.Id).Amount);
 			Assert.Equal(-12.5M, s.Customer.GetCustomer(first.Id).Owes);
 
-			var march = new TransactionSearchOptions { FromDate = new DateTime(2021, 2, 1), ToDate = new DateTime(2021, 4, 1), ItemsPerPage = 10 };
-			Assert.Equal(payment.Id, s.Transaction.GetSummaries(march, 0).Single().Id);
+			var sameDay = new TransactionSearchOptions { FromDate = new DateTime(2021, 3, 1), ToDate = new DateTime(2021, 3, 1), ItemsPerPage = 10 };
+			Assert.Equal(payment.Id, s.Transaction.GetSummaries(sameDay, 0).Single().Id);
 			var secondOnly = new TransactionSearchOptions(second.Id) { ItemsPerPage = 10 };
 			Assert.Equal(1, s.Transaction.GetCount(secondOnly));
 
@@ -314,7 +345,7 @@ namespace Inventory.Tests
 			s.Options.Save(options);
 
 			var reloaded = new OptionsPersistence(s.OptionsFile);
-			Assert.Equal(options, reloaded.GetPrimaryProgramOptions());
+			Assert.Equal("Talvilin Test", reloaded.GetPrimaryProgramOptions().CompanyName);
 			Assert.Equal("1000", reloaded.GenerateOrderNumber());
 			Assert.Equal("1001", reloaded.GenerateOrderNumber());
 			Assert.Equal("P-09", reloaded.GeneratePaymentNumber());

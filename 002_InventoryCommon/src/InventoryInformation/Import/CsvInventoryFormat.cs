@@ -157,7 +157,7 @@ namespace Inventory.Common.InventoryInformation.Import
 
             foreach ( var property in itemPropertiesToExport )
             {
-                // A null value, such as an item without a description, is an empty field.
+                // A null value, such as an item with no cost, is an empty field.
                 var value = property.GetValue( item, null );
                 if ( value == null )
                 {

@@ -169,7 +169,8 @@ namespace Inventory.Common.InventoryInformation.Import
             // Dont create items for records that only contain empty / whitespace strings
             if ( !RecordsHaveContent( record ) ) return null;
 
-            var item = new InventoryItem();
+            // Imported items track their quantities, as new items do.
+            var item = new InventoryItem { TrackInventoryQuantity = true };
             foreach ( var field in _fields )
             {
                 // Missing keys, unmapped fields and null mappings are skipped, leaving the

@@ -129,6 +129,7 @@ namespace Inventory.Program.Controls.ViewModel
                     OnPropertyChanged("CustomerGridVisibility");
                     //order matters for these properties
                     Searcher = PersistenceContainer.NewTransactionSearcher(Customer.Id);
+                    SearchOptions = Searcher.CurrentOptions;
                 }
             }
         }
