@@ -66,9 +66,9 @@ namespace Inventory.Common
 			// Enumerate through available formats to see if there is a match
 			foreach (var format in _formats)
 			{
-				// This is a case-insensitive substring test against the whole metadata string, and
-				// the first format that matches wins.
-				if( format.Metadata.Extensions.ToUpperInvariant().Contains(testExtension.ToUpperInvariant()))
+				// Each extension in the semicolon list is compared whole, ignoring case, and the
+				// first format that matches wins.
+				if( Array.Exists(format.Metadata.Extensions.Split(';'), e => string.Equals(e, testExtension, StringComparison.OrdinalIgnoreCase)))
 				{
 					// Reading Value creates that export only to obtain its type.
 					return format.Value.GetType();

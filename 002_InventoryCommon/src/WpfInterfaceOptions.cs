@@ -193,14 +193,15 @@ namespace Inventory.Common
 		}
 
 		/// <summary>
-		/// Writes the backing fields directly, so this call raises no PropertyChanged for any of
-		/// the three warnings.
+		/// Goes through the setters, so bound views hear of each warning that changes, and of
+		/// AllWarningsAreEnabled.
 		/// </summary>
 		public void EnableAllWarnings()
 		{
-			_showItemNameWarning = true;
-			_showItemNumberWarning = true;
-			_showTransactionAmountWarning = true;
+			this.ShowItemNameWarning = true;
+			this.ShowItemNumberWarning = true;
+			this.ShowTransactionAmountWarning = true;
+			this.OnPropertyChanged("AllWarningsAreEnabled");
 		}
 
 		private void OnPropertyChanged(string name)

@@ -247,7 +247,10 @@ namespace Inventory.Persistence.SingleUser
                // offset 40, which returns rows 41 to 60.
                cmd.Parameters.Add(new SQLiteParameter("@offset", itemsPerPage * pageNumber));
 
-               databaseItemList = ParseItems(cmd.ExecuteReader());
+               using (var reader = cmd.ExecuteReader())
+               {
+                  databaseItemList = ParseItems(reader);
+               }
             }
 
             conn.Close();
@@ -286,7 +289,10 @@ namespace Inventory.Persistence.SingleUser
                cmd.Parameters.Add(new SQLiteParameter("@limit", itemsPerPage));
                cmd.Parameters.Add(new SQLiteParameter("@offset", itemsPerPage * pageNumber));
 
-               itemList = ParseItems(cmd.ExecuteReader());
+               using (var reader = cmd.ExecuteReader())
+               {
+                  itemList = ParseItems(reader);
+               }
             }
 
             conn.Close();

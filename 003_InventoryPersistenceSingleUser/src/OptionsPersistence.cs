@@ -157,48 +157,58 @@ namespace Inventory.Persistence.SingleUser
         public string GenerateOrderNumber()
         {
             orderNumberMutex.WaitOne();
-
-            // The read, increment and save all happen under the mutex, so two callers never get
-            // the same number.
-            var options = this.GetPrimaryProgramOptions();
-
-            if (!options.HasNextOrderNumber)
+            try
             {
-                // The mutex is released before throwing, since a held mutex would block every
-                // later caller.
-                orderNumberMutex.ReleaseMutex();
-                throw new NotSupportedException();
+                // The read, increment and save all happen under the mutex, and the file is read
+                // again there, so two callers, in any process, never get the same number.
+                _options = null;
+                var options = this.GetPrimaryProgramOptions();
+
+                if (!options.HasNextOrderNumber)
+                {
+                    throw new NotSupportedException();
+                }
+
+                var number = options.NextOrderNumber;
+
+                options.NextOrderNumber = Transaction.IncrementNumber(number);
+                // Only primary options are saved.
+                this.Save(options);
+
+                return number;
             }
-
-            var number = options.NextOrderNumber;
-
-            options.NextOrderNumber = Transaction.IncrementNumber(number);
-            // Only primary options are saved, which also raises no change event.
-            this.Save(options);
-            orderNumberMutex.ReleaseMutex();
-
-            return number;
+            finally
+            {
+                // Released however the call ends, since a held mutex would block every later
+                // caller.
+                orderNumberMutex.ReleaseMutex();
+            }
         }
 
         public string GeneratePaymentNumber()
         {
             paymentNumberMutex.WaitOne();
+            try
+            {
+                _options = null;
+                var options = this.GetPrimaryProgramOptions();
 
-            var options = this.GetPrimaryProgramOptions();
+                if (!options.HasNextPaymentNumber)
+                {
+                    throw new NotSupportedException();
+                }
 
-            if (!options.HasNextPaymentNumber)
+                var number = options.NextPaymentNumber;
+
+                options.NextPaymentNumber = Transaction.IncrementNumber(number);
+                this.Save(options);
+
+                return number;
+            }
+            finally
             {
                 paymentNumberMutex.ReleaseMutex();
-                throw new NotSupportedException();
             }
-
-            var number = options.NextPaymentNumber;
-
-            options.NextPaymentNumber = Transaction.IncrementNumber(number);
-            this.Save(options);
-            paymentNumberMutex.ReleaseMutex();
-
-            return number;
         }
 
         private void OnOptionsPersistenceChanged(PersistenceChangedEventArgs<PrimaryProgramOptions> e)

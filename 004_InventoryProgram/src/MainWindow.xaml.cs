@@ -129,6 +129,8 @@ namespace Inventory.Program
          }
 
          // Needs to be done at the end, and to accomodate the BasePage_Loaded event.
+         // A page kept in the journal comes back here, so its handler is not added twice.
+         currentPage.Loaded -= this.CurrentPage_Loaded;
          currentPage.Loaded += this.CurrentPage_Loaded;
       }
 

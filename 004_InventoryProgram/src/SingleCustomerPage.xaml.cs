@@ -47,13 +47,20 @@ namespace Inventory.Program
 
             // Navigating to the category, address, email, or phone number pages keeps the work in progress.
             // Otherwise, delete any work in progress.
-            Type navigatingTo = e.Content.GetType();
+            // Back, refresh and URI navigation carry no content yet.
+            Type navigatingTo = e.Content?.GetType();
             // These child pages edit parts of the same customer and return here, so the work in
             // progress must survive while they are open.
             if (navigatingTo == typeof(SingleCustomerCategoryPage) || navigatingTo == typeof(SingleAddressPage) ||
                 navigatingTo == typeof(SingleEmailPage) || navigatingTo == typeof(SinglePhoneNumberPage))
             {
                 return;
+            }
+
+            // The page is left for good unless that navigation was cancelled.
+            if (!e.Cancel)
+            {
+                _model.FollowCategories(false);
             }
 
             // A customer with Id zero has never been saved, so no work in progress is stored under
@@ -102,6 +109,7 @@ namespace Inventory.Program
             // page, no cleanup handlers stay attached.
             NavigationService.Navigating += NavigationService_Navigating;
             Application.Current.Exit += Current_Exit;
+            _model.FollowCategories(true);
         }
 
         private void BasePage_Unloaded(object sender, RoutedEventArgs e)

@@ -154,14 +154,14 @@ namespace Inventory.Program
         {
             get
             {
-                // A row with no generated container cannot be checked, so the page counts as
-                // invalid instead of skipping that row.
+                // A row scrolled out of view has no generated container and no input in edit, so
+                // it is skipped.
                 foreach (var row in orderDataGrid.Items)
                 {
                     var container = orderDataGrid.ItemContainerGenerator.ContainerFromItem(row);
                     if (container == null)
                     {
-                        return false;
+                        continue;
                     }
                     if (Validation.GetHasError(container))
                     {

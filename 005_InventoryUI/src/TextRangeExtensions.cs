@@ -21,7 +21,7 @@ namespace Inventory.UI {
                 }
             } finally {
                 if(stream != null)
-                    stream = null;
+                    stream.Dispose();
             }
             return result;
         }

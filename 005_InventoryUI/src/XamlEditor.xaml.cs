@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
@@ -23,6 +24,11 @@ namespace Inventory.UI
 		#region private fields
 
 		private readonly ICollection<FontSizeComboBoxItem> _fontSizeItems;
+		/// <summary>
+		/// Set while UpdateDropDowns shows the text's font, so the drop-downs' handlers leave the
+		/// text as it is.
+		/// </summary>
+		private bool _updatingDropDowns;
 
 		#endregion
 
@@ -53,7 +59,7 @@ namespace Inventory.UI
 		private void FontSizeComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			FontSizeComboBoxItem selectedItem = fontSizeComboBox.SelectedItem as FontSizeComboBoxItem;
-			if (selectedItem == null) return;
+			if (selectedItem == null || _updatingDropDowns) return;
 			double newSize = selectedItem.Value;
 
 			TextSelection selection = mainTextBox.Selection;
@@ -136,7 +142,7 @@ namespace Inventory.UI
 			// The combo box holds a single selection, so AddedItems holds at most one family. It
 			// is empty when the selection is cleared.
 			FontFamily newFamily = e.AddedItems.Cast<FontFamily>().SingleOrDefault();
-			if (newFamily == null) return;
+			if (newFamily == null || _updatingDropDowns) return;
 
 			TextSelection selection = mainTextBox.Selection;
 			if (!selection.IsEmpty)
@@ -161,7 +167,7 @@ namespace Inventory.UI
 				Inline currentInline = currentParagraph.Inlines.InlineAtPosition(currentCaretPosition);
 				// Returning on an equal family stops UpdateDropDowns, which sets SelectedItem,
 				// from inserting an empty run each time the caret moves.
-				if (currentInline != null && currentInline.FontFamily == family) return;
+				if (currentInline != null && family.Equals(currentInline.FontFamily)) return;
 			}
 
 			Run newRun = new Run(string.Empty, currentCaretPosition) { FontFamily = family };
@@ -312,8 +318,8 @@ namespace Inventory.UI
 			TextPointer caretPosition = mainTextBox.CaretPosition;
 
 			Block block = mainTextBox.Document.Blocks.BlockAtPosition(caretPosition);
-			// An exact type test, so only a Table block qualifies.
-			if (block.GetType() != typeof(Table)) return;
+			// An exact type test, so only a Table block qualifies; the caret may lie in no block.
+			if (block == null || block.GetType() != typeof(Table)) return;
 
 			Table table = block as Table;
 			TableRowGroup rowGroup = table.RowGroups.LastOrDefault();
@@ -371,6 +377,16 @@ namespace Inventory.UI
 				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
 				return;
 			}
+			catch (FormatException)
+			{
+				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
+				return;
+			}
+			catch (IOException)
+			{
+				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
+				return;
+			}
 
 			// Figure out if we're in a paragraph
 			Paragraph currentParagraph = mainTextBox.Document.Blocks.ParagraphAtPosition(caretPosition);
@@ -416,12 +432,14 @@ namespace Inventory.UI
 			}
 			if (currentInline == null) return;
 
-			// Setting SelectedItem raises the SelectionChanged handlers. These return early when
-			// the inline already has that family or size.
+			// Setting SelectedItem raises the SelectionChanged handlers. These return early while
+			// the drop-downs are being updated, so neither the caret nor the selection is changed.
+			_updatingDropDowns = true;
 			fontFamilyComboBox.SelectedItem = currentInline.FontFamily;
 			// Picks the listed size within one point of the inline's size. If none matches, the
 			// selection becomes null and the size handler ignores it.
 			fontSizeComboBox.SelectedItem = _fontSizeItems.FirstOrDefault(i => Math.Abs(i.Value - currentInline.FontSize) < 1);
+			_updatingDropDowns = false;
 		}
 
 		private void MainTextBox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -465,7 +483,7 @@ namespace Inventory.UI
 			Table currentTable = mainTextBox.Document.Blocks.TableAtPosition(caretPosition);
 			if (currentTable == null) return;
 			TableRowGroup currentGroup = currentTable.RowGroups.First(rg => rg.ContainsPosition(caretPosition));
-			TableRow currentRow = currentGroup.Rows.First(r => r.ContainsPosition(caretPosition));
+			TableRow currentRow = currentGroup.Rows.FirstOrDefault(r => r.ContainsPosition(caretPosition));
 			if (currentRow == null) return;
 
 			int currentRowIndex = currentGroup.Rows.IndexOf(currentRow);
@@ -498,7 +516,7 @@ namespace Inventory.UI
 			Table currentTable = mainTextBox.Document.Blocks.TableAtPosition(caretPosition);
 			if (currentTable == null) return;
 			TableRowGroup currentGroup = currentTable.RowGroups.First(rg => rg.ContainsPosition(caretPosition));
-			TableRow currentRow = currentGroup.Rows.First(r => r.ContainsPosition(caretPosition));
+			TableRow currentRow = currentGroup.Rows.FirstOrDefault(r => r.ContainsPosition(caretPosition));
 			if (currentRow == null) return;
 			int currentRowIndex = currentGroup.Rows.IndexOf(currentRow);
 
@@ -538,12 +556,12 @@ namespace Inventory.UI
 				{
 					TableCell cell = new TableCell(new Paragraph());
 					// The new cell takes its style from the cell at the caret's column in that
-					// row. A row too short to have that cell gets the default style.
+					// row. A row too short to have that cell gets the default style, at its end.
 					if (row.Cells.Count > currentCellIndex)
 						CopyCellStyle(row.Cells[currentCellIndex], cell);
 					else
 						ApplyDefaultCellStyle(cell);
-					row.Cells.Insert(currentCellIndex + 1, cell);
+					row.Cells.Insert(Math.Min(currentCellIndex + 1, row.Cells.Count), cell);
 				}
 			}
 
@@ -573,7 +591,7 @@ namespace Inventory.UI
 						CopyCellStyle(row.Cells[currentCellIndex], cell);
 					else
 						ApplyDefaultCellStyle(cell);
-					row.Cells.Insert(currentCellIndex, cell);
+					row.Cells.Insert(Math.Min(currentCellIndex, row.Cells.Count), cell);
 				}
 			}
 

@@ -58,12 +58,28 @@ namespace Inventory.Tests
 			Assert.Equal("Colour=Red", items[0].Description);
 			Assert.Equal("N2", items[1].Name);
 			Assert.Equal("Colour=Blue, dark", items[1].Description);
+
+			// Rows shorter or longer than the header keep what they hold.
+			var ragged = new CsvInventoryFormat().GetImportDocument(WriteFile("Name,Price\nWidget,2,Blue\nNut\n"));
+			ragged.UseFirstRecordAsHeader();
+			Assert.Equal(new[] { "Name", "Price", "Header2" }, ragged.Fields.Select(f => f.Name));
+			var raggedItems = ragged.MapToItems(Map("Name", "Name", "Price", "UnitPrice")).ToList();
+			Assert.Equal("Header2=Blue", raggedItems[0].Description);
+			Assert.Equal("Nut", raggedItems[1].Name);
+			ragged.UseDefaultHeader();
+			Assert.Equal(3, ragged.Records.Count);
 		}
 
 		[Fact]
 		public void ImportsAHeaderlessFileWithTheDefaultHeader()
 		{
-			var document = new CsvInventoryFormat().GetImportDocument(WriteFile("Oak Dowel,1.15,3,10\nNut,1,20,10\n"));
+			var file = WriteFile("Oak Dowel,1.15,3,10\nNut,1,20,10\n");
+			InventoryImportDocument document;
+			// The file may be open in another program.
+			using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				document = new CsvInventoryFormat().GetImportDocument(file);
+			}
 			document.UseFirstRecordAsHeader();
 			document.UseDefaultHeader();
 			Assert.Equal(new[] { "Header0", "Header1", "Header2", "Header3" }, document.Fields.Select(f => f.Name));
@@ -107,6 +123,7 @@ namespace Inventory.Tests
 			{
 				Assert.Equal(typeof(CsvInventoryFormat).FullName, formats.GetInstanceForFileName("stock.CSV").GetType().FullName);
 				Assert.Null(formats.GetInstanceForFileName("stock.txt"));
+				Assert.Null(formats.GetInstanceForFileName("stock.cs"));
 				Assert.StartsWith("csv Files (*.csv)|*.csv|", formats.FileDialogFilter);
 			}
 		}
@@ -174,6 +191,14 @@ namespace Inventory.Tests
 			Assert.Equal("{TransactionBalance}", missingBalance.FieldText);
 			Assert.True(missingBalance.RequiredRepeatedFieldAbsent);
 
+			var statement = StatementExporter.GeneratePreviewStatement();
+			for (var i = 0; i < 18; i++)
+			{
+				statement.TransactionSummaries.Add(new TransactionSummary { CustomerId = 1, DateCreated = new DateTime(2013, 1, 1).AddDays(i), Number = "T" + i, Owed = 1 });
+			}
+			var noRows = StatementExporter.CreateFromStrings(File.ReadAllText(Template("Statement Format")), "<Section><Paragraph>{TransactionDate}</Paragraph></Section>");
+			Assert.Equal("{TransactionPaid}", Assert.Throws<ImportExportException>(() => noRows.ExportData(statement)).FieldText);
+
 			var missingFile = Assert.Throws<ImportExportException>(() => new OrderExporter(Template("none"), null).GeneratePreviewData());
 			Assert.Equal(ImportExportExceptionType.FileInput, missingFile.ExceptionType);
 		}
@@ -208,6 +233,17 @@ namespace Inventory.Tests
 			order.RoundingType = RoundingType.RoundDown;
 			Assert.Equal(2.00M, order.Subtotal);
 			Assert.Equal(2.00M, order.Total);
+		}
+
+		[Fact]
+		public void EnablingAllWarningsTellsBoundViews()
+		{
+			var options = new WpfInterfaceOptions { ShowItemNumberWarning = false };
+			var changed = new List<string>();
+			options.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+			options.EnableAllWarnings();
+			Assert.True(options.AllWarningsAreEnabled);
+			Assert.Equal(new[] { "ShowItemNumberWarning", "AllWarningsAreEnabled" }, changed);
 		}
 
 		[Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Inventory.Common;
 using Inventory.Common.CustomerInformation;
 using Inventory.Common.InventoryInformation;
@@ -201,8 +202,13 @@ namespace Inventory.Tests
 		public void SavesEditsAndFindsACustomerWithItsContacts()
 		{
 			var s = new Stores();
-			var category = new CustomerCategory { Name = "Wholesale", DefaultDiscountRate = 0.1M, DefaultTaxExempt = true };
+			var category = new CustomerCategory { Name = "Trade", DefaultDiscountRate = 0.1M, DefaultTaxExempt = true };
 			s.Customer.Save(category);
+			PersistenceChangedEventArgs<CustomerCategory> notice = null;
+			s.Customer.CategoryChangedNotifier.PersistenceChanged += (sender, e) => notice = e;
+			category.Name = "Wholesale";
+			s.Customer.Save(category);
+			Assert.Equal(new[] { "Trade", "Wholesale" }, new[] { notice.OldData.Name, notice.NewData.Name });
 
 			var customer = new Customer { Name = "Acme Ltd", Number = "C-7", Category = category };
 			customer.Addresses.Add(new CustomerAddress { StreetAddress = "1 Main", City = "Town", Entity = "ST", PostalCode = "111", Description = "Primary" });
@@ -333,7 +339,7 @@ namespace Inventory.Tests
 	public class OptionsPersistenceTests
 	{
 		[Fact]
-		public void SavesReloadsAndNumbersTransactions()
+		public async Task SavesReloadsAndNumbersTransactions()
 		{
 			var s = new Stores();
 			Assert.Throws<NotSupportedException>(() => s.Options.GenerateOrderNumber());
@@ -345,11 +351,25 @@ namespace Inventory.Tests
 			s.Options.Save(options);
 
 			var reloaded = new OptionsPersistence(s.OptionsFile);
+			// Another instance, as in a second program window, that read the options earlier.
+			var other = new OptionsPersistence(s.OptionsFile);
+			other.GetPrimaryProgramOptions();
 			Assert.Equal("Talvilin Test", reloaded.GetPrimaryProgramOptions().CompanyName);
 			Assert.Equal("1000", reloaded.GenerateOrderNumber());
 			Assert.Equal("1001", reloaded.GenerateOrderNumber());
+			Assert.Equal("1002", other.GenerateOrderNumber());
 			Assert.Equal("P-09", reloaded.GeneratePaymentNumber());
 			Assert.Equal("P-10", new OptionsPersistence(s.OptionsFile).GetPrimaryProgramOptions().NextPaymentNumber);
+
+			// A failed read lets go of the numbers, so a caller on another thread still gets one.
+			var text = File.ReadAllText(s.OptionsFile);
+			File.WriteAllText(s.OptionsFile, "not xml");
+			Assert.Throws<InvalidOperationException>(() => other.GenerateOrderNumber());
+			Assert.Throws<InvalidOperationException>(() => other.GeneratePaymentNumber());
+			File.WriteAllText(s.OptionsFile, text);
+			var next = Task.Run(() => other.GenerateOrderNumber() + other.GeneratePaymentNumber());
+			Assert.Same(next, await Task.WhenAny(next, Task.Delay(TimeSpan.FromSeconds(10))));
+			Assert.Equal("1003P-10", await next);
 		}
 	}
 

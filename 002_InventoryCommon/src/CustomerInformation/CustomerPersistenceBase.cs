@@ -52,11 +52,10 @@ namespace Inventory.Common.CustomerInformation
         {
             customer.Validate();
 
-            // A customer with no category gets the default one, and this assigns the field itself,
-            // not a copy.
+            // A customer with no category gets a copy of the default one.
             if (customer.Category == null)
             {
-                customer.Category = _defaultCustomerCategory;
+                customer.Category = DefaultCustomerCategory;
             }
             else if (customer.Category.Id == 0)
             {
@@ -115,10 +114,9 @@ namespace Inventory.Common.CustomerInformation
 
                 category.LastModified = DateTime.Now;
                 UpdateBase(category);
-                // This passes the new category first and the stored one second, the reverse of the
-                // customer update.
+                // The stored category goes first as the old state, as in the customer update.
                 CategoryChangedNotifier.Notify(
-                    PersistenceChangedEventArgs<CustomerCategory>.GenerateArgsForUpdate(category, persisted));
+                    PersistenceChangedEventArgs<CustomerCategory>.GenerateArgsForUpdate(persisted, category));
             }
         }
 

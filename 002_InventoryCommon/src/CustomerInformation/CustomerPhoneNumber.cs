@@ -27,9 +27,9 @@ namespace Inventory.Common.CustomerInformation
 
 		public string NormalizedPhoneNumber
 		{
-			// Recomputed on every read using the full pattern only. A null PhoneNumber makes
-			// Regex.Match throw ArgumentNullException.
-			get { return NormalizePhoneNumber(_phoneNumber); }
+			// Recomputed on every read using the full pattern only. A number not yet set reads as
+			// null.
+			get { return _phoneNumber == null ? null : NormalizePhoneNumber(_phoneNumber); }
 		}
 
 		public override bool Equals(object obj)

@@ -227,6 +227,7 @@ namespace Inventory.Common.InventoryInformation {
                 && string.Equals(_description, other._description)
                 && _unitPrice == other._unitPrice
                 && _cost == other._cost
+                && _markupPercentage == other._markupPercentage
                 && _isDiscontinued == other._isDiscontinued
                 && _useCostPlusMarkupAsUnitPrice == other._useCostPlusMarkupAsUnitPrice
                 && _trackInventoryQuantity == other._trackInventoryQuantity

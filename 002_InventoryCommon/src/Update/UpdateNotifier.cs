@@ -136,7 +136,7 @@ namespace Inventory.Common.Update
                         request.Timeout = 5000; // 5 second timeout
                         receiveStream = request.GetResponse().GetResponseStream();
 
-                        using (XmlReader reader = XmlReader.Create(receiveStream))
+                        using (XmlReader reader = XmlReader.Create(receiveStream, new XmlReaderSettings { CloseInput = true }))
                         {
                             // Set to null so the finally block does not dispose the stream a
                             // second time after the reader has taken it.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -5,6 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
+using Inventory.Common;
 using Inventory.Common.CustomerInformation;
 using Inventory.Common.Extensions;
 using Inventory.Program.Resources;
@@ -32,6 +34,7 @@ namespace Inventory.Program.ViewModel
     private CustomerAddress _selectedAddress;
     private Visibility _wipGridVisibility;
     private bool _saveWorkInProgressData;
+    private EventHandler<PersistenceChangedEventArgs<CustomerCategory>> _categoryChanged;
 
     #endregion
 
@@ -106,8 +109,9 @@ namespace Inventory.Program.ViewModel
       }
 
       // A category added from SingleCustomerCategoryPage is appended to the list and selected at
-      // once. This raises Customer_PropertyChanged, so the draft is saved too.
-      PersistenceContainer.Customer.CategoryChangedNotifier.PersistenceChanged += (sender, e) =>
+      // once. This raises Customer_PropertyChanged, so the draft is saved too. The page follows
+      // categories through FollowCategories while it is in use.
+      _categoryChanged = (sender, e) =>
       {
         if (e.RepresentsAdd)
         {
@@ -174,6 +178,8 @@ namespace Inventory.Program.ViewModel
         Customer.Addresses.ListChanged += Customer_ListChanged;
         Customer.EmailAddresses.ListChanged += Customer_ListChanged;
         Customer.PhoneNumbers.ListChanged += Customer_ListChanged;
+        OnPropertyChanged(nameof(DiscountText));
+        OnPropertyChanged(nameof(TaxExemptLabelVisibility));
         // This is set only after the new handlers are attached. Loading does not raise changes, so
         // no draft is written until the user edits.
         _saveWorkInProgressData = true;
@@ -403,6 +409,17 @@ namespace Inventory.Program.ViewModel
           OnPropertyChanged(nameof(WorkInProgressGridVisibility));
         }
       }
+    }
+
+    /// <summary>
+    /// Starts or stops following added categories. The page starts when it loads and stops when
+    /// it is left for good, so the shared notifier keeps no old model alive.
+    /// </summary>
+    public void FollowCategories(bool follow)
+    {
+      PersistenceContainer.Customer.CategoryChangedNotifier.PersistenceChanged -= _categoryChanged;
+      if (follow)
+        PersistenceContainer.Customer.CategoryChangedNotifier.PersistenceChanged += _categoryChanged;
     }
 
     #endregion

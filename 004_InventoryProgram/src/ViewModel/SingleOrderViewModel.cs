@@ -447,10 +447,12 @@ namespace Inventory.Program.ViewModel
             // method then stores nothing.
             if (!ShowWarningPage(false))
             {
-                // Drafts are removed before the order is saved.
+                // Drafts are removed before the order is saved. As after the warning page, a
+                // plain save returns to the previous page.
                 DisableWorkInProgress();
                 PersistenceContainer.Transaction.Save(Order.Data);
                 PersistenceContainer.Transaction.AddPaymentMethod(Order.PaymentMethod);
+                Nav.GoBack();
             }
         }
 

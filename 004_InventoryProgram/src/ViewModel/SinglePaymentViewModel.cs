@@ -250,6 +250,8 @@ namespace Inventory.Program.ViewModel
                 DisableWorkInProgress();
                 PersistenceContainer.Transaction.Save(Payment);
                 PersistenceContainer.Transaction.AddPaymentMethod(Payment.PaymentMethod);
+                // The page stays open, so later edits are kept as a draft of the saved payment.
+                _saveWorkInProgressData = true;
             }
         }
 

@@ -31,8 +31,9 @@ namespace Inventory.Common.InventoryInformation.Import
             long maxColumns = 0;
             try
             {
-                // FileMode.Open throws if the file does not exist.
-                inputStream = File.Open( inputFileName, FileMode.Open );
+                // FileMode.Open throws if the file does not exist. Read access shared with other
+                // programs opens a read-only file or one that is open elsewhere.
+                inputStream = File.Open( inputFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite );
                 using ( var parser = new TextFieldParser( inputStream ) )
                 {
                     inputStream = null;

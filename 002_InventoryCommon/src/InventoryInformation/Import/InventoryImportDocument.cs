@@ -105,10 +105,10 @@ namespace Inventory.Common.InventoryInformation.Import
                 {
                     var oldKey = fields[ i ].Name;
                     var newKey = _fields[ i ].Name;
-                    // Every record must hold a key for every field, or the indexer throws
-                    // KeyNotFoundException.
-                    var value = record[ oldKey ];
-                    newRecord.Add( newKey, value );
+                    // A short record lacks the later keys and stays short.
+                    string value;
+                    if ( record.TryGetValue( oldKey, out value ) )
+                        newRecord.Add( newKey, value );
                 }
                 _records.Add( newRecord );
             }
@@ -134,8 +134,10 @@ namespace Inventory.Common.InventoryInformation.Import
             foreach ( var oldField in fields )
             {
                 // _fields is rebuilt in order, so duplicate headers are checked against the names
-                // added so far. Headers "Qty" and "Qty" give Qty and Qty0.
-                var key = _headerRecord[ oldField.Name ];
+                // added so far. Headers "Qty" and "Qty" give Qty and Qty0. A column past the end
+                // of a short header row keeps its default name.
+                string key;
+                if ( !_headerRecord.TryGetValue( oldField.Name, out key ) ) key = oldField.Name;
                 _fields.Add( new InventoryImportField( this.BindingSafeString( key ) ) );
             }
 
@@ -148,8 +150,9 @@ namespace Inventory.Common.InventoryInformation.Import
                 {
                     var oldKey = fields[ i ].Name;
                     var newKey = _fields[ i ].Name;
-                    var value = oldRecord[ oldKey ];
-                    newRecord.Add( newKey, value );
+                    string value;
+                    if ( oldRecord.TryGetValue( oldKey, out value ) )
+                        newRecord.Add( newKey, value );
                 }
                 _records.Add( newRecord );
             }

@@ -94,10 +94,14 @@ namespace Inventory.Common.TransactionInformation.Statement
 				// 7 remaining, so the pages hold 5, 3, 3 and 1.
 				var remainingTransactions = statementCopy.TransactionSummaries.Count - firstPageCount;
 
-				// If the spillover template has no required transaction fields, its count is 0,
-				// remainingTransactions never falls and this loop never ends.
+				// A spillover template that lacks a required transaction field holds no rows, so
+				// the export fails on that field instead of paging forever.
 				while (remainingTransactions > 0)
 				{
+					if (spilloverPageTransactionCount == 0)
+					{
+						throw ImportExportException.RequiredRepeatedFieldNotPresent(TransactionFields.Intersect(RequiredFields).First(f => spilloverContent.IndexOf(f, StringComparison.OrdinalIgnoreCase) < 0));
+					}
 					splitInvoices.Add(statementCopy.TransactionSummaries.Skip(statementCopy.TransactionSummaries.Count - remainingTransactions).Take(spilloverPageTransactionCount).ToList());
 					remainingTransactions -= spilloverPageTransactionCount;
 				}
@@ -296,11 +300,11 @@ namespace Inventory.Common.TransactionInformation.Statement
 				value = addressProperty.GetValue(address, null);
 			}
 
-			// A value that is itself a placeholder gets [] instead of {}, so a later pass does not
+			// A value that holds a placeholder gets [] instead of {}, so a later pass does not
 			// substitute into it.
 			if (addressProperty.PropertyType.Equals(typeof(string)) && PropertyMatchesFieldName(value))
 			{
-				// value is a {}-style field. replace braces with brackets so it is not taken for a field.
+				// value holds a {}-style field. replace braces with brackets so it is not taken for a field.
 				value = ((string)value).Replace("{", "[").Replace("}", "]");
 			}
 
@@ -333,7 +337,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 
 			if (statementProperty.PropertyType.Equals(typeof(string)) && PropertyMatchesFieldName(value))
 			{
-				// value is a {}-style field. replace braces with brackets so it is not taken for a field.
+				// value holds a {}-style field. replace braces with brackets so it is not taken for a field.
 				value = ((string)value).Replace("{", "[").Replace("}", "]");
 			}
 			else if (statementProperty.PropertyType.Equals(typeof(decimal)))
@@ -370,7 +374,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 			var value = customerProperty.GetValue(customer, null);
 			if (customerProperty.PropertyType.Equals(typeof(string)) && PropertyMatchesFieldName(value))
 			{
-				// value is a {}-style field. replace braces with brackets so it is not taken for a field.
+				// value holds a {}-style field. replace braces with brackets so it is not taken for a field.
 				value = ((string)value).Replace("{", "[").Replace("}", "]");
 			}
 			else if (customerProperty.PropertyType.Equals(typeof(decimal)))
@@ -419,7 +423,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 				var value = transactionProperty.GetValue(t, null);
 				if (transactionProperty.PropertyType.Equals(typeof(string)) && PropertyMatchesFieldName(value))
 				{
-					// value is a {}-style field. replace braces with brackets so it is not taken for a field.
+					// value holds a {}-style field. replace braces with brackets so it is not taken for a field.
 					value = ((string)value).Replace("{", "[").Replace("}", "]");
 				}
 				else if (transactionProperty.PropertyType.Equals(typeof(decimal)))
@@ -518,7 +522,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 			return String.Join("", split);
 		}
 
-		// helper to determine if a value is itself a {} type field so its braces can be replaced
+		// helper to determine if a value holds a {} type field so its braces can be replaced
 		private static bool PropertyMatchesFieldName(object propertyValue)
 		{
 			var val = propertyValue as string;
@@ -529,8 +533,8 @@ namespace Inventory.Common.TransactionInformation.Statement
 			}
 			else
 			{
-				// true if val was found among the field values
-				return Fields.Values.Contains(val);
+				// true if val holds any of the field values, in any letter case
+				return Fields.Values.Any(f => val.IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0);
 			}
 		}
 
@@ -566,12 +570,12 @@ namespace Inventory.Common.TransactionInformation.Statement
 			// This is the smallest occurrence count among required transaction placeholders, so a
 			// row counts only when every required field appears in it. A template without them
 			// yields 0.
-			int transactionCount = 0;
+			int transactionCount = -1;
 			
 			foreach (var field in TransactionFields.Intersect(RequiredFields))
 			{
 				var matches = Regex.Matches(inputFormat, Regex.Escape(field), RegexOptions.IgnoreCase);
-				if (transactionCount == 0)
+				if (transactionCount == -1)
 					transactionCount = matches.Count;
 				else
 					transactionCount = Math.Min(transactionCount, matches.Count);

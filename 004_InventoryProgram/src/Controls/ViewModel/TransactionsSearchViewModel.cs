@@ -191,7 +191,7 @@ namespace Inventory.Program.Controls.ViewModel
         private void TransactionPersistenceChanged(object sender, PersistenceChangedEventArgs<Transaction> e)
         {
             // Any transaction change reruns the default search, dropping the user's current
-            // filters and page.
+            // filters and page; the shown filters follow.
             var options = PersistenceContainer.Options.GetPrimaryProgramOptions();
             if (Customer.Id == 0)
             {
@@ -202,6 +202,7 @@ namespace Inventory.Program.Controls.ViewModel
                 Searcher.NewSearch(TransactionSearchOptions.CustomerDefaultFrom(options, Customer.Id));
             }
             UpdateSearchProperties();
+            SearchOptions = Searcher.CurrentOptions;
         }
         #endregion
     }
