@@ -377,12 +377,7 @@ namespace Inventory.UI
 				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
 				return;
 			}
-			catch (FormatException)
-			{
-				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
-				return;
-			}
-			catch (IOException)
+			catch (Exception ex) when (ex is FormatException || ex is IOException)
 			{
 				OnMinorError(MinorXamlEditorErrorCause.BadImageInsert);
 				return;

@@ -34,7 +34,7 @@ namespace Inventory.Program.ViewModel
     private CustomerAddress _selectedAddress;
     private Visibility _wipGridVisibility;
     private bool _saveWorkInProgressData;
-    private EventHandler<PersistenceChangedEventArgs<CustomerCategory>> _categoryChanged;
+    private readonly EventHandler<PersistenceChangedEventArgs<CustomerCategory>> _categoryChanged;
 
     #endregion
 
