@@ -11,7 +11,7 @@ namespace Inventory.Tests
 		{
 			var repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", ".."));
 			var config = AppContext.BaseDirectory.Contains("Release") ? "Release" : "Debug";
-			return Path.Combine(repo, "001_Cleanup", "bin", config, "net48", "Cleanup.exe");
+			return Path.Combine(repo, "Cleanup", "bin", config, "net48", "Cleanup.exe");
 		}
 
 		private static void RunCleanup(string home)
