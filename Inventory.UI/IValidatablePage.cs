@@ -9,10 +9,4 @@ namespace Inventory.UI {
         /// </summary>
         bool IsPageValid { get; }
     }
-
-    /// <summary>
-    /// BadImageInsert is the only member and has value zero, so a default-initialized cause reads
-    /// as BadImageInsert.
-    /// </summary>
-    public enum MinorXamlEditorErrorCause { BadImageInsert }
 }
