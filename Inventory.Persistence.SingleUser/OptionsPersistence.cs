@@ -135,8 +135,7 @@ namespace Inventory.Persistence.SingleUser
                 {
                     // A file of another root type yields null here, and the following Primary
                     // access then throws.
-                    var options = serializer.Deserialize(stream) as OptionsToSave;
-                    _options = options;
+                    _options = serializer.Deserialize(stream) as OptionsToSave;
                 }
             }
             else

@@ -591,7 +591,7 @@ namespace Inventory.Persistence.SingleUser
                     CustomerId = customerId.Value,
                     Number = reader["number"] as string,
                     IsHidden = SQL.FromDatabaseFormat().DatabaseToBool(reader["ishidden"]),
-                    TransactionType = (TransactionType)(int)type.Value,
+                    TransactionType = (TransactionType)type.Value,
                     Notes = reader["notes"] as string,
                     PrivateNotes = reader["privatenotes"] as string,
                     PaymentMethod = reader["paymentmethod"] as string,
