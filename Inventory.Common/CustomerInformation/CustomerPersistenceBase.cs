@@ -132,10 +132,10 @@ namespace Inventory.Common.CustomerInformation
                 throw new ArgumentException("Invalid ID", "customerId");
             }
 
-            Customer oldBalanceC = GetCustomer(customerId);
+            Customer oldCustomer = GetCustomer(customerId);
             customer.AccountBalance = newAccountBalance;
             UpdateBase(customer);
-            CustomerChangedNotifier.Notify(PersistenceChangedEventArgs<Customer>.GenerateArgsForUpdate(oldBalanceC, customer));
+            CustomerChangedNotifier.Notify(PersistenceChangedEventArgs<Customer>.GenerateArgsForUpdate(oldCustomer, customer));
         }
 
         public abstract CustomerCategory GetCategory(long id);
