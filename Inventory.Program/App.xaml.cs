@@ -81,11 +81,11 @@ namespace Inventory.Program
         /// Tracks whether the styles are merged now. The dictionary stays cached after the first
         /// load, so Remove later finds the same instance.
         /// </summary>
-        private bool _loadedFlashStyles;
+        private bool _loadedFlashyStyles;
 
         private void LoadFlashyStyles()
         {
-            _loadedFlashStyles = true;
+            _loadedFlashyStyles = true;
             if (_flashyStyles == null)
             {
                 var uri = new Uri("/FlashyStyles.xaml", UriKind.Relative);
@@ -97,7 +97,7 @@ namespace Inventory.Program
 
         private void UnloadFlashyStyles()
         {
-            _loadedFlashStyles = false;
+            _loadedFlashyStyles = false;
             if (_flashyStyles != null)
             {
                 Current.Resources.MergedDictionaries.Remove(_flashyStyles);
@@ -140,11 +140,11 @@ namespace Inventory.Program
                 {
                     // Styles change only when the setting and the merged state differ, so the
                     // dictionary is never merged twice.
-                    if (_loadedFlashStyles && PersistenceContainer.Options.UseHighContrastColors())
+                    if (_loadedFlashyStyles && PersistenceContainer.Options.UseHighContrastColors())
                     {
                         UnloadFlashyStyles();
                     }
-                    else if(!_loadedFlashStyles && !PersistenceContainer.Options.UseHighContrastColors())
+                    else if(!_loadedFlashyStyles && !PersistenceContainer.Options.UseHighContrastColors())
                     {
                         LoadFlashyStyles();
                     }

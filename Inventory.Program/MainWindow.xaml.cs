@@ -32,7 +32,7 @@ namespace Inventory.Program
          // the data-loss prompt.
          Closing += _windowClosingHandler;
 
-         ((Application.Current as App).LoadTask).ContinueWith((Task x) =>
+         (Application.Current as App).LoadTask.ContinueWith(x =>
             {
                // Runs only after the app's load task completed successfully, on the UI thread, so
                // persistence is ready and frame navigation is allowed. If loading fails, App shows
