@@ -86,9 +86,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 				// process the spillover file to see how many transactions per page it supports
 				var spilloverPageTransactionCount = StatementExporter.SupportedTransactionCount(spilloverContent);
 
-				var temp = new List<TransactionSummary>();
-				temp.AddRange(statementCopy.TransactionSummaries.Take(firstPageCount).ToList());
-				splitInvoices.Add(temp);
+				splitInvoices.Add(statementCopy.TransactionSummaries.Take(firstPageCount).ToList());
 
 				// Example: 12 transactions with a first page of 5 and a spillover page of 3 leaves
 				// 7 remaining, so the pages hold 5, 3, 3 and 1.
@@ -344,7 +342,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 			{
 				// Decimals are formatted as currency for the current culture, so output differs
 				// between machines.
-				value = ((decimal?)value).Value.ToFormattedCurrencyString(CultureInfo.CurrentCulture);
+				value = ((decimal)value).ToFormattedCurrencyString(CultureInfo.CurrentCulture);
 			}
 
 			for (int i = 0; i < count; i++)
@@ -379,7 +377,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 			}
 			else if (customerProperty.PropertyType.Equals(typeof(decimal)))
 			{
-				value = ((decimal?)value).Value.ToFormattedCurrencyString(CultureInfo.CurrentCulture);
+				value = ((decimal)value).ToFormattedCurrencyString(CultureInfo.CurrentCulture);
 			}
 
 			for (int i = 0; i < count; i++)
@@ -428,14 +426,13 @@ namespace Inventory.Common.TransactionInformation.Statement
 				}
 				else if (transactionProperty.PropertyType.Equals(typeof(decimal)))
 				{
-					value = ((decimal?)value).Value.ToFormattedCurrencyString(CultureInfo.CurrentCulture);
+					value = ((decimal)value).ToFormattedCurrencyString(CultureInfo.CurrentCulture);
 				}
 				else if (transactionProperty.PropertyType.Equals(typeof(DateTime)))
 				{
-					var format = DateFormat;
 					// Dates always use the MM/dd/yyyy format with the invariant culture,
 					// regardless of the current culture.
-					value = ((DateTime?)value).Value.ToString(format, CultureInfo.InvariantCulture);
+					value = ((DateTime)value).ToString(DateFormat, CultureInfo.InvariantCulture);
 				}
 
 				if (value != null)
@@ -484,7 +481,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 						var value = balance.ToFormattedCurrencyString(CultureInfo.CurrentCulture);
 						if (value != null)
 						{
-							split[repeatCounter] += SecurityElement.Escape(value.ToString());
+							split[repeatCounter] += SecurityElement.Escape(value);
 						}
 						repeatCounter++;
 					}
@@ -507,7 +504,7 @@ namespace Inventory.Common.TransactionInformation.Statement
 						var value = balance.ToFormattedCurrencyString(CultureInfo.CurrentCulture);
 						if (value != null)
 						{
-							split[repeatCounter] += SecurityElement.Escape(value.ToString());
+							split[repeatCounter] += SecurityElement.Escape(value);
 						}
 						repeatCounter++;
 					}
