@@ -31,13 +31,13 @@ namespace Inventory.Program.Utility
 
             foreach (var p in typeof(Colors).GetProperties(BindingFlags.Static | BindingFlags.Public))
             {
-                var PropertyName = propertyNameRegex.Replace(p.Name, "$1 $2");
+                var displayName = propertyNameRegex.Replace(p.Name, "$1 $2");
                 // Transparent is left out of the list.
-                if (PropertyName == "Transparent")
+                if (displayName == "Transparent")
                     continue;
 
                 var color = p.GetValue(null, null) as Color?;
-                All.Add(new ColorMenuItem { Color = color.Value, Name = PropertyName });
+                All.Add(new ColorMenuItem { Color = color.Value, Name = displayName });
             }
 
             // Extra named colours are appended after the built-in ones, so they always appear at

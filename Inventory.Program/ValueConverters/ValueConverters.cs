@@ -28,7 +28,7 @@ namespace Inventory.Program.ValueConverters
             // yields an empty string.
             var nullableValue = value as decimal?;
 
-            if (!nullableValue.HasValue || !nullableValue.HasValue)
+            if (!nullableValue.HasValue)
                 return string.Empty;
 
             return nullableValue.Value.ToFormattedPercentageString(culture);
@@ -65,7 +65,7 @@ namespace Inventory.Program.ValueConverters
             // A null or non-int value binds as an empty text box rather than zero.
             var nullableValue = value as int?;
 
-            if (!nullableValue.HasValue || !nullableValue.HasValue)
+            if (!nullableValue.HasValue)
                 return string.Empty;
 
             // The port is printed with the binding culture, matching the culture used to parse it
@@ -129,7 +129,7 @@ namespace Inventory.Program.ValueConverters
         {
             // Anything other than a status, including null, converts to null.
             var nullableValue = value as c.InventoryInformation.InventoryItemStatus?;
-            if (nullableValue.HasValue && nullableValue.HasValue)
+            if (nullableValue.HasValue)
                 return ConversionDictionary[nullableValue.Value];
 
             return null;
@@ -166,7 +166,7 @@ namespace Inventory.Program.ValueConverters
         {
             var color = value as Color?;
             // Any value that is not a Color returns an empty string.
-            if (!color.HasValue || !color.HasValue)
+            if (!color.HasValue)
                 return string.Empty;
 
             return color.ToString();
