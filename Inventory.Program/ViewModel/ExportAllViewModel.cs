@@ -198,14 +198,14 @@ namespace Inventory.Program.ViewModel {
 
                 // A page with no orders still writes an empty list file, which is merged like the
                 // others.
-                List<Order> ords = new List<Order>();
+                List<Order> orders = new List<Order>();
                 foreach (var ts in page.Where(s => s.TransactionType == TransactionType.Order)) {
-                    ords.Add(PersistenceContainer.Transaction.GetOrder(ts.Id));
+                    orders.Add(PersistenceContainer.Transaction.GetOrder(ts.Id));
                 }
                 
                 var ser = new XmlSerializer(typeof(List<Order>));
                 using (var myStream = File.Create(file)) {
-                    ser.Serialize(myStream, new List<Order>(ords));
+                    ser.Serialize(myStream, new List<Order>(orders));
                 }
             }
 

@@ -312,7 +312,7 @@ namespace Inventory.Program.ViewModel
         {
             // At least one item must be scanned and every entry must pass its validation
             // attributes, such as the minimum quantity.
-            return EnteredItems.Count > 0 && IEnumerableExtensions.ItemsAreValid(EnteredItems);
+            return EnteredItems.Count > 0 && EnteredItems.ItemsAreValid();
         }
 
         private void EnteredItemsListChanged(object sender, ListChangedEventArgs e)

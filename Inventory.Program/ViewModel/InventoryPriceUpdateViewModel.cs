@@ -84,10 +84,9 @@ namespace Inventory.Program.ViewModel {
         /// </summary>
         private void DoFinish() {
             //do work in batch mode
-            using (var b = PersistenceContainer.Inventory.BatchMode()) {
+            using (var batch = PersistenceContainer.Inventory.BatchMode()) {
                 foreach (var item in InventoryItems) {
-                    var invItem = item.Item;
-                    b.Save(invItem);
+                    batch.Save(item.Item);
                 }
             }
 

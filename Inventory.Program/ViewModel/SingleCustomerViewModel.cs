@@ -22,6 +22,8 @@ namespace Inventory.Program.ViewModel
   {
     #region readonly fields
 
+    private readonly EventHandler<PersistenceChangedEventArgs<CustomerCategory>> _categoryChanged;
+
     #endregion
 
     #region writable fields
@@ -34,7 +36,6 @@ namespace Inventory.Program.ViewModel
     private CustomerAddress _selectedAddress;
     private Visibility _wipGridVisibility;
     private bool _saveWorkInProgressData;
-    private readonly EventHandler<PersistenceChangedEventArgs<CustomerCategory>> _categoryChanged;
 
     #endregion
 

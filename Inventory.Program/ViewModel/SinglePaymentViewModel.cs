@@ -113,7 +113,7 @@ namespace Inventory.Program.ViewModel
         /// <summary>
         /// Save the payment without ending current editing.
         /// </summary>
-        public new ICommand Save { get; private set; }
+        public ICommand Save { get; private set; }
 
         /// <summary>
         /// Navigates back without making any changes.
@@ -128,7 +128,7 @@ namespace Inventory.Program.ViewModel
         /// <summary>
         /// Deletes the payment.
         /// </summary>
-        public new ICommand DeletePayment { get; private set; }
+        public ICommand DeletePayment { get; private set; }
 
         /// <summary>
         /// Discards work in progress.
