@@ -159,7 +159,7 @@ namespace Inventory.Program.Controls.ViewModel
         public void UpdateSearchProperties()
         {
             //used to show what page the user is on
-            long currentPageText = Searcher.CurrentPageNumber + 1;
+            long currentPageNumber = Searcher.CurrentPageNumber + 1;
             long totalPageCount = Searcher.CurrentTotalNumberOfPages;
             //always show at least one page
             if (totalPageCount == 0)
@@ -167,7 +167,7 @@ namespace Inventory.Program.Controls.ViewModel
                 // An empty result has zero pages but shows "1 of 1" rather than "1 of 0".
                 totalPageCount = 1;
             }
-            PageIndicatorText = String.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.InterfaceResources.Common_PageIndicatorFormat, currentPageText, totalPageCount);
+            PageIndicatorText = String.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.InterfaceResources.Common_PageIndicatorFormat, currentPageNumber, totalPageCount);
             //visiblity bound properties for previous and next page buttons
             if (Searcher.HasPreviousPage)
             {
