@@ -112,16 +112,14 @@ namespace Inventory.Program
                 ImportExportException caughtEx = ex as ImportExportException;
                 if (caughtEx == null)
                 {
-                    string errorMessage = ex.Message;
-                    ReplaceWith(new ErrorPage(this, errorMessage));
+                    ReplaceWith(new ErrorPage(this, ex.Message));
                     return;
                 }
                 else if (caughtEx.ExceptionType == ImportExportExceptionType.SpilloverDirectoryAccessError)
                 {
                     // A spillover directory that cannot be accessed is treated as a hard error
                     // rather than a disabled preview.
-                    string errorMessage = ErrorResources.InvoiceExportProblem;
-                    ReplaceWith(new ErrorPage(this, errorMessage));
+                    ReplaceWith(new ErrorPage(this, ErrorResources.InvoiceExportProblem));
                     return;
                 }
                 else

@@ -28,7 +28,7 @@ namespace Inventory.Program
         {
             // The Progress is created on the UI thread, so reports from the background delegate
             // update the bar on that thread.
-            var counter = new Progress<int>(UpdateProgress<TArg, TResult>);
+            var counter = new Progress<int>(UpdateProgress);
             try
             {
                 // Exceptions from the background delegate come back at this await. They and any
@@ -49,7 +49,7 @@ namespace Inventory.Program
         public override bool EnableHomeButton => false;
         public override bool EnableBackButton => false;
 
-        private void UpdateProgress<TArg, TResult>(int amount)
+        private void UpdateProgress(int amount)
         {
             progressBar.Value = amount;
         }
