@@ -136,7 +136,7 @@ namespace Inventory.Program
         {
             // Swallows Enter anywhere in the grid so it does not trigger default actions, such as
             // committing a data grid row.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
                 return;
