@@ -33,7 +33,7 @@ namespace Inventory.Program.Controls
 
             // Each row gets a new Style with new brushes, built from the item's current status
             // each time it is selected.
-            Style rowStyle = new Style
+            return new Style
             {
                 TargetType = typeof(DataGridRow),
                 Setters =
@@ -51,7 +51,6 @@ namespace Inventory.Program.Controls
                         }
                     }
             };
-            return rowStyle;
         }
 
         /// <summary>Determines the proper background color for an inventory item's row in a data grid.</summary>

@@ -25,14 +25,14 @@ namespace Inventory.Program.ViewModel {
                 // Deletes from the work-in-progress store only, using the generic overload that
                 // matches the record's runtime type.
                 var id = _selectedItem.Data.Id;
-                var tempType = _selectedItem.Data.GetType();
-                if (tempType == typeof(Order)) {
+                var dataType = _selectedItem.Data.GetType();
+                if (dataType == typeof(Order)) {
                     PersistenceContainer.WorkInProgressPersistence.Delete<Order>(id);
-                } else if (tempType == typeof(InventoryItem)) {
+                } else if (dataType == typeof(InventoryItem)) {
                     PersistenceContainer.WorkInProgressPersistence.Delete<InventoryItem>(id);
-                } else if (tempType == typeof(Customer)) {
+                } else if (dataType == typeof(Customer)) {
                     PersistenceContainer.WorkInProgressPersistence.Delete<Customer>(id);
-                } else if (tempType == typeof(Payment)) {
+                } else if (dataType == typeof(Payment)) {
                     PersistenceContainer.WorkInProgressPersistence.Delete<Payment>(id);
                 } else {
                     // Only orders, items, customers and payments can be held here; any other type
@@ -54,17 +54,17 @@ namespace Inventory.Program.ViewModel {
         /// finished and saved.
         /// </summary>
         private void DoEditSelected(object unused) {
-            var tempType = _selectedItem.Data.GetType();
-            if (tempType == typeof(Order)) {
+            var dataType = _selectedItem.Data.GetType();
+            if (dataType == typeof(Order)) {
                 Nav.Navigate(() =>
                     new SingleOrderPage(_selectedItem.Data as Order));
-            } else if (tempType == typeof(InventoryItem)) {
+            } else if (dataType == typeof(InventoryItem)) {
                 Nav.Navigate(() =>
                     new SingleItemPage(_selectedItem.Data as InventoryItem));
-            } else if (tempType == typeof(Customer)) {
+            } else if (dataType == typeof(Customer)) {
                 Nav.Navigate(() =>
                     new SingleCustomerPage(_selectedItem.Data as Customer));
-            } else if (tempType == typeof(Payment)) {
+            } else if (dataType == typeof(Payment)) {
                 Nav.Navigate(() =>
                     new SinglePaymentPage(_selectedItem.Data as Payment)); 
             } else {
@@ -92,14 +92,14 @@ namespace Inventory.Program.ViewModel {
             /// </summary>
             public string TypeName {
                 get {
-                    var tempType = Data.GetType();
-                    if (tempType == typeof(Order)) {
+                    var dataType = Data.GetType();
+                    if (dataType == typeof(Order)) {
                         return ViewModelResources.ErrorRestoreData_Order;
-                    } else if (tempType == typeof(InventoryItem)) {
+                    } else if (dataType == typeof(InventoryItem)) {
                         return ViewModelResources.ErrorRestoreData_Item;
-                    } else if (tempType == typeof(Customer)) {
+                    } else if (dataType == typeof(Customer)) {
                         return ViewModelResources.ErrorRestoreData_Customer;
-                    } else if (tempType == typeof(Payment)) {
+                    } else if (dataType == typeof(Payment)) {
                         return ViewModelResources.ErrorRestoreData_Payment;
                     } else {
                         throw new InvalidOperationException();

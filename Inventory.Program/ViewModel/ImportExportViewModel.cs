@@ -44,9 +44,9 @@ namespace Inventory.Program.ViewModel {
             var fileName = string.Empty;
 
             //get the file dialog and import format
-            using (var ef = new ExtensionFormats<IInventoryFormat>(".")) {
+            using (var extensionFormats = new ExtensionFormats<IInventoryFormat>(".")) {
                 var ofd = new OpenFileDialog();
-                ofd.Filter = ef.FileDialogFilter;
+                ofd.Filter = extensionFormats.FileDialogFilter;
 
                 var res = ofd.ShowDialog();
                 // A cancelled or closed dialog gives false or null, so anything but true ends the
@@ -56,7 +56,7 @@ namespace Inventory.Program.ViewModel {
                 fileName = ofd.FileName;
                 // The reader is chosen while the ExtensionFormats instance is still open, since it
                 // is disposed when the using block ends.
-                importFormat = ef.GetInstanceForFileName(ofd.FileName);
+                importFormat = extensionFormats.GetInstanceForFileName(ofd.FileName);
             }
 
             //if we don't have a valid import format, exit
