@@ -42,13 +42,13 @@ namespace Inventory.Common.Extensions
             // With no point in the string, group 1 is empty, which gives zero places.
             if ( match.Groups.Count > 1 )
             {
-                var value = match.Groups[1].ToString().TrimEnd(new [] { '0' } ).Length;
-                if ( value > 1 )
+                var decimalPointPlaces = match.Groups[1].ToString().TrimEnd(new [] { '0' } ).Length;
+                if ( decimalPointPlaces > 1 )
                 {
                     // Multiplying by 100 moves two digits left of the point. For example, 0.125
                     // has 3 digits, so P1 gives 12.5 %, and 0.5 gives P0, which is 50 %. Trailing
                     // zeros are trimmed first, so 0.1250 counts as 3 digits.
-                    decimalPlaces = value - 2;
+                    decimalPlaces = decimalPointPlaces - 2;
                 }
             }
 
