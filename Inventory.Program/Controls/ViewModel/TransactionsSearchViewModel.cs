@@ -18,22 +18,7 @@ namespace Inventory.Program.Controls.ViewModel
         /// </summary>
         public TransactionsSearchViewModel()
         {
-            ClearSearch = new BasicCommand(() =>
-            {
-                var options = PersistenceContainer.Options.GetPrimaryProgramOptions();
-                // Id 0 is the placeholder customer from the getter, so it searches all
-                // transactions, not one customer's.
-                if(Customer.Id == 0)
-                {
-                    Searcher.NewSearch(TransactionSearchOptions.DefaultFrom(options));
-                }
-                else
-                {
-                    Searcher.NewSearch(TransactionSearchOptions.CustomerDefaultFrom(options , Customer.Id));
-                }
-                UpdateSearchProperties();
-                SearchOptions = Searcher.CurrentOptions;
-            });
+            ClearSearch = new BasicCommand(SearchDefaults);
             UpdateSearchProperties();
             SearchOptions = Searcher.CurrentOptions;
             // These subscriptions to shared persistence notifiers are never removed here, so the
@@ -192,7 +177,17 @@ namespace Inventory.Program.Controls.ViewModel
         {
             // Any transaction change reruns the default search, dropping the user's current
             // filters and page; the shown filters follow.
+            SearchDefaults();
+        }
+
+        /// <summary>
+        /// Runs the default search, for the current customer or for all, and shows its filters.
+        /// </summary>
+        private void SearchDefaults()
+        {
             var options = PersistenceContainer.Options.GetPrimaryProgramOptions();
+            // Id 0 is the placeholder customer from the getter, so it searches all
+            // transactions, not one customer's.
             if (Customer.Id == 0)
             {
                 Searcher.NewSearch(TransactionSearchOptions.DefaultFrom(options));
